@@ -1,0 +1,8 @@
+namespace IxriZa
+{
+    class VPage
+    {
+        public PrintJob Job;
+        public int StartingIndex;
+    }
+}
