@@ -1,0 +1,23 @@
+/*
+ * The engine assembly's identity, and the version and build configuration that _version_ reports.
+ */
+using System.Reflection;
+using System.Runtime.InteropServices;
+
+[assembly: AssemblyTitle("IxriZa")]
+[assembly: AssemblyVersion(IxriZa.AssemblyVersionInformation.Version)]
+[assembly: AssemblyFileVersion(IxriZa.AssemblyVersionInformation.Version)]
+[assembly: ComVisible(true)]
+
+namespace IxriZa
+{
+    internal static class AssemblyVersionInformation
+    {
+        internal const string Version = "1.0.0.0";
+#if DEBUG
+        internal const string BuildConfig = "Debug";
+#else
+        internal const string BuildConfig = "Release";
+#endif
+    }
+}
