@@ -409,8 +409,8 @@ namespace IxriZa {
     }
 
     /// <summary>
-    /// Maps the stored codes 0 to 4 to dash styles; any other value, including an empty string,
-    /// falls back to Solid.
+    /// Maps the stored codes 0 to 4, or the names SaveStbxFile writes for them, to dash styles;
+    /// any other value, including an empty string, falls back to Solid.
     /// </summary>
     private static DashStyle GetLineStyle(String sLineStyle) {
       var retStyle = DashStyle.Solid;
@@ -418,16 +418,16 @@ namespace IxriZa {
         case "0":
           retStyle = DashStyle.Solid;
           break;
-        case "1":
+        case "1": case "Dash":
           retStyle = DashStyle.Dash;
           break;
-        case "2":
+        case "2": case "Dot":
           retStyle = DashStyle.Dot;
           break;
-        case "3":
+        case "3": case "Dash Dot":
           retStyle = DashStyle.DashDot;
           break;
-        case "4":
+        case "4": case "Dash Dot Dot":
           retStyle = DashStyle.DashDotDot;
           break;
       }

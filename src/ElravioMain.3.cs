@@ -200,6 +200,7 @@ namespace IxriZa
                 {
                     // Print a check from the PrintDocument
                     ActiveJob.StartingIndex = 0;
+                    ActiveJob.IsOverflow = false;
                     // StartingIndex (reset just above) and bPreview are state that the print
                     // handlers wired below can read; both are reset for every PrintDocument job.
                     bPreview = false;

@@ -405,6 +405,7 @@ namespace IxriZa
             {   // More Jobs Available, see if they can be printed now.
                 // Each job's stub data starts at item 0 on its check page.
                 NextJob.StartingIndex = 0;
+                NextJob.IsOverflow = false;
                 // Jobs that print from PDF end this pass, and the next job is not prepared here.
                 if (NextJob.PrintFromPDF)
                 {

@@ -2,12 +2,14 @@
  * The engine assembly's identity, and the version and build configuration that _version_ reports.
  */
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
 [assembly: AssemblyTitle("IxriZa")]
 [assembly: AssemblyVersion(IxriZa.AssemblyVersionInformation.Version)]
 [assembly: AssemblyFileVersion(IxriZa.AssemblyVersionInformation.Version)]
 [assembly: ComVisible(true)]
+[assembly: InternalsVisibleTo("IxriZa.Tests")]
 
 namespace IxriZa
 {

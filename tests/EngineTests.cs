@@ -1,0 +1,161 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using Xunit;
+
+namespace IxriZa.Tests
+{
+    /// <summary>
+    /// Jobs the host runs without printing: tuning, layouts, check data and queues.
+    /// </summary>
+    public class EngineTests
+    {
+        private static string TempCopy(string file)
+        {
+            string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(dir);
+            string copy = Path.Combine(dir, Path.GetFileName(file));
+            File.Copy(file, copy);
+            return copy;
+        }
+
+        [Fact]
+        public void ConvertStbToStbxWritesTheLayoutAsXmlOnce()
+        {
+            string stb = TempCopy("sample.stb");
+            using (var engine = new ElravioMain())
+            {
+                Assert.True(engine.ConvertStbToStbx(stb));
+                // An existing .stbx is never overwritten.
+                Assert.False(engine.ConvertStbToStbx(stb));
+            }
+            var doc = new XmlDocument();
+            doc.Load(Path.ChangeExtension(stb, ".stbx"));
+            Assert.Equal("8.50", doc.DocumentElement.GetAttribute("Width"));
+            var field = (XmlElement)doc.SelectSingleNode("//Field[@Name='Stub Information::Amount Paid']");
+            Assert.Equal("Multi Currency", field.GetAttribute("Type"));
+            Assert.Equal("1", field.GetAttribute("Total"));
+        }
+
+        [Fact]
+        public void ValidateStbReportsBadRecords()
+        {
+            string good = TempCopy("sample.stb");
+            string bad = Path.Combine(Path.GetDirectoryName(good), "bad.stb");
+            File.WriteAllBytes(bad, File.ReadAllBytes(good).Concat(new byte[] { (byte)'8', 0xFF, (byte)'X', 0xFF, (byte)'0', 0x0D, 0x0A }).ToArray());
+            using (var engine = new ElravioMain())
+            {
+                string errors;
+                Assert.True(engine.ValidateStb(good, out errors));
+                Assert.Equal(string.Empty, errors);
+                Assert.False(engine.ValidateStb(bad, out errors));
+                Assert.Contains("Label", errors);
+                Assert.False(engine.ValidateStb(Path.ChangeExtension(bad, ".txt"), out errors));
+            }
+        }
+
+        [Fact]
+        public void AdjustBaseValueTakesKnownNamesOnly()
+        {
+            using (var engine = new ElravioMain())
+            {
+                Assert.True(engine.AdjustBaseValue("printx", "-5"));
+                Assert.Equal(22f, engine.AdjustX);
+                Assert.True(engine.AdjustBaseValue("VOIDFONTSIZE", "12"));
+                Assert.Equal(30, engine.VoidFontSize);
+                Assert.True(engine.AdjustBaseValue("VOIDFONTCOLORR", "300"));
+                Assert.Equal(211, engine.VoidFontColor.R);
+                Assert.True(engine.AdjustBaseValue("MICRFONTSIZE", "50"));
+                Assert.Equal(10f, engine.MICRFont.Size);
+                Assert.False(engine.AdjustBaseValue("NOSUCHNAME", "1"));
+                Assert.False(engine.AdjustBaseValue(null, "1"));
+            }
+        }
+
+        internal static void SendSampleCheck(ElravioMain engine, int queue, int checkId, int stubLines)
+        {
+            Assert.True(engine.BeginCheck(queue, checkId));
+            Assert.True(engine.SendAmountFormat("$", true, false, 2, ".", ",", "-", true, true));
+            Assert.True(engine.SendCategory("General Information"));
+            Assert.True(engine.SendFieldValue("Payee Name", "Acme Supply Co"));
+            Assert.True(engine.SendFieldValue("Check Number", "100" + checkId));
+            Assert.True(engine.SendFieldValue("Check Amount", "1234.5"));
+            Assert.True(engine.SendFieldDateValue("Check Date", "7", "4", "2026"));
+            Assert.True(engine.SendCategory("Stub Information"));
+            for (int i = 1; i <= stubLines; i++)
+            {
+                Assert.True(engine.SendFieldValue("Document Number", "INV-" + i));
+                Assert.True(engine.SendFieldDateValue("Document Date", "6", i.ToString(), "2026"));
+                Assert.True(engine.SendFieldValue("Amount Paid", i + ".25"));
+            }
+        }
+
+        [Fact]
+        public void CheckDataSentComesBackFromTheQueue()
+        {
+            using (var engine = new ElravioMain())
+            {
+                SendSampleCheck(engine, 3, 7, 2);
+                SendSampleCheck(engine, 3, 8, 1);
+                int remaining;
+                Assert.Equal("Acme Supply Co", engine.GetValue(out remaining, 3, 7, "General Information", "Payee Name", 0));
+                Assert.Equal(0, remaining);
+                Assert.Equal("7/4/2026", engine.GetValue(out remaining, 3, 7, "General Information", "Check Date", 0));
+                Assert.Equal("INV-1", engine.GetValue(out remaining, 3, 7, "Stub Information", "Document Number", 0));
+                Assert.Equal(1, remaining);
+                Assert.Equal("", engine.GetValue(out remaining, 3, 7, "Stub Information", "Document Number", 5));
+                Assert.Equal(-1, remaining);
+                Assert.Equal("", engine.GetValue(out remaining, 3, 9, "General Information", "Payee Name", 0));
+                Assert.Equal("", engine.GetValue(out remaining, 3, 7, "No Such Category", "Payee Name", 0));
+                Assert.Equal(2, engine.GetCheckCount(3));
+                Assert.Equal(new List<int> { 7, 8 }, engine.GetCheckIds(3));
+                Assert.Equal(0, engine.GetPrintJobCount(3));
+                Assert.Equal(-1, engine.GetCheckCount(4));
+            }
+        }
+
+        [Fact]
+        public void SendCallsOutOfOrderFail()
+        {
+            using (var engine = new ElravioMain())
+            {
+                Assert.True(engine.BeginCheck(1, 1));
+                Assert.False(engine.SendField("Payee Name"));
+                Assert.False(engine.SendValue("x"));
+                Assert.False(engine.SendDateValue("1", "1", "2026"));
+                Assert.True(engine.SendCategory("General Information"));
+                Assert.True(engine.SendField("Check Date"));
+                // A bad month is stored as the 0 or 13 sentinel, which reads back as such.
+                Assert.True(engine.SendDateValue("14", "2", "2026"));
+                Assert.True(engine.SendDateValue("0", "2", "2026"));
+                int remaining;
+                Assert.Equal("13/2/2026", engine.GetValue(out remaining, 1, 1, "General Information", "Check Date", 0));
+                Assert.Equal("0/2/2026", engine.GetValue(out remaining, 1, 1, "General Information", "Check Date", 1));
+            }
+        }
+
+        [Fact]
+        public void QueuesAreClearedAndDeleted()
+        {
+            using (var engine = new ElravioMain())
+            {
+                SendSampleCheck(engine, 5, 1, 1);
+                Assert.True(engine.ClearJobsInQueue(5));
+                Assert.Equal(1, engine.GetCheckCount(5));
+                Assert.True(engine.ClearQueue(5));
+                Assert.Equal(0, engine.GetCheckCount(5));
+                Assert.True(engine.DeleteQueue(5));
+                Assert.Equal(-1, engine.GetCheckCount(5));
+                Assert.False(engine.ClearQueue(5));
+                Assert.False(engine.DeleteQueue(5));
+                Assert.False(engine.ClearJobsInQueue(5));
+                Assert.False(engine.PrintQueue(5));
+                // Queue 0 is emptied but kept.
+                engine.SetCurrentQueue(0);
+                Assert.True(engine.DeleteQueue(0));
+                Assert.Equal(0, engine.GetCheckCount(0));
+            }
+        }
+    }
+}
