@@ -73,36 +73,18 @@ namespace IxriZa.Tests
             }
         }
 
-        internal static void SendSampleCheck(ElravioMain engine, int queue, int checkId, int stubLines)
-        {
-            Assert.True(engine.BeginCheck(queue, checkId));
-            Assert.True(engine.SendAmountFormat("$", true, false, 2, ".", ",", "-", true, true));
-            Assert.True(engine.SendCategory("General Information"));
-            Assert.True(engine.SendFieldValue("Payee Name", "Acme Supply Co"));
-            Assert.True(engine.SendFieldValue("Check Number", "100" + checkId));
-            Assert.True(engine.SendFieldValue("Check Amount", "1234.5"));
-            Assert.True(engine.SendFieldDateValue("Check Date", "7", "4", "2026"));
-            Assert.True(engine.SendCategory("Stub Information"));
-            for (int i = 1; i <= stubLines; i++)
-            {
-                Assert.True(engine.SendFieldValue("Document Number", "INV-" + i));
-                Assert.True(engine.SendFieldDateValue("Document Date", "6", i.ToString(), "2026"));
-                Assert.True(engine.SendFieldValue("Amount Paid", i + ".25"));
-            }
-        }
-
         [Fact]
         public void CheckDataSentComesBackFromTheQueue()
         {
             using (var engine = new ElravioMain())
             {
-                SendSampleCheck(engine, 3, 7, 2);
-                SendSampleCheck(engine, 3, 8, 1);
+                Example.Host.SendCheck(engine, 3, 7, "Acme Supply Co", "1234.5", 2);
+                Example.Host.SendCheck(engine, 3, 8, "Northwind Traders", "10", 1);
                 int remaining;
                 Assert.Equal("Acme Supply Co", engine.GetValue(out remaining, 3, 7, "General Information", "Payee Name", 0));
                 Assert.Equal(0, remaining);
                 Assert.Equal("7/4/2026", engine.GetValue(out remaining, 3, 7, "General Information", "Check Date", 0));
-                Assert.Equal("INV-1", engine.GetValue(out remaining, 3, 7, "Stub Information", "Document Number", 0));
+                Assert.Equal("INV-7-1", engine.GetValue(out remaining, 3, 7, "Stub Information", "Document Number", 0));
                 Assert.Equal(1, remaining);
                 Assert.Equal("", engine.GetValue(out remaining, 3, 7, "Stub Information", "Document Number", 5));
                 Assert.Equal(-1, remaining);
@@ -140,7 +122,7 @@ namespace IxriZa.Tests
         {
             using (var engine = new ElravioMain())
             {
-                SendSampleCheck(engine, 5, 1, 1);
+                Example.Host.SendCheck(engine, 5, 1, "Acme Supply Co", "10", 1);
                 Assert.True(engine.ClearJobsInQueue(5));
                 Assert.Equal(1, engine.GetCheckCount(5));
                 Assert.True(engine.ClearQueue(5));
