@@ -31,6 +31,7 @@ namespace IxriZa
             try
             {
                 GraphicsState state = gPage.Save();
+                float fontScale = 1;
                 if (bPreview)
                 {
                     gPage.TranslateTransform(-hScroll, -vScroll);
@@ -38,9 +39,14 @@ namespace IxriZa
                 }
                 else
                 {
+                    // Points scaled to 1/100 inch place text and shapes alike under Mono, whose
+                    // printer text ignores the Display unit; fonts grow back by the same scale.
+                    gPage.PageUnit = GraphicsUnit.Point;
+                    gPage.ScaleTransform(0.72f, 0.72f);
                     gPage.TranslateTransform(-AdjustX, -AdjustY);
+                    fontScale = 1 / 0.72f;
                 }
-                DrawStubPage(new GdiCanvas(gPage), isOverflow);
+                DrawStubPage(new GdiCanvas(gPage, fontScale), isOverflow);
                 gPage.Restore(state);
             }
             catch (Exception ex)
@@ -384,10 +390,17 @@ namespace IxriZa
         private class GdiCanvas : PageCanvas
         {
             private readonly Graphics g;
+            private readonly float fontScale;
 
-            internal GdiCanvas(Graphics g)
+            internal GdiCanvas(Graphics g, float fontScale)
             {
                 this.g = g;
+                this.fontScale = fontScale;
+            }
+
+            private Font Scaled(Font font)
+            {
+                return new Font(font.FontFamily, font.Size * fontScale, font.Style);
             }
 
             internal override void Line(Color color, DashStyle style, float x1, float y1, float x2, float y2)
@@ -408,13 +421,14 @@ namespace IxriZa
             internal override void Text(string text, Font font, Color color, RectangleF bounds, StringAlignment align)
             {
                 using (var brush = new SolidBrush(color))
-                using (var format = new StringFormat { Alignment = align, FormatFlags = StringFormatFlags.NoWrap })
-                    g.DrawString(text, font, brush, bounds, format);
+                using (var scaled = Scaled(font))
+                using (var format = new StringFormat { Alignment = align, FormatFlags = StringFormatFlags.NoWrap | StringFormatFlags.NoClip })
+                    g.DrawString(text, scaled, brush, bounds, format);
             }
 
             internal override SizeF Measure(string text, Font font)
             {
-                return g.MeasureString(text, font);
+                using (var scaled = Scaled(font)) return g.MeasureString(text, scaled);
             }
 
             internal override void DrawImage(Image image, RectangleF bounds)
