@@ -151,8 +151,8 @@ namespace IxriZa
         [SuppressMessage("Microsoft.Design", "CA1031:DoNotCatchGeneralExceptionTypes")]
         private bool ProcessCheck1()
         {
-            // The loop ends when ActiveJob becomes null; the PDF branch moves on through
-            // GetNextJobInQueue after each job.
+            // The loop ends when ActiveJob becomes null; the PDF branch moves on to NextJob
+            // after each job.
             while (ActiveJob != null)
             {
                 // When bPreview is true a PDF job is not printed, but the queue still advances
@@ -195,6 +195,7 @@ namespace IxriZa
                         Trace.WriteLineIf(TraceLevelSwitch.TraceVerbose, "================================================================================");
                     }
                     GetNextJobInQueue();
+                    ActiveJob = NextJob;
                 }
                 else
                 {
