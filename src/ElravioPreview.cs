@@ -115,8 +115,8 @@ namespace IxriZa
          }
          if (this.Main.properties.TryGetValue("PreviewWindowSizeW", out TextValue))
          {
-            // Width must be positive to apply. Height falls back to 665, the designer's client
-            // height, when it is missing or negative. Both are applied as client size.
+            // Width must be positive to apply. Height falls back to 665 when it is missing or
+            // negative. Both are applied as the outer size, which FormClosing saves.
             if (System.Convert.ToInt32(TextValue, ElravioMain.appCulture) > 0)
             {
                int nValue = System.Convert.ToInt32(TextValue, ElravioMain.appCulture);
@@ -126,7 +126,7 @@ namespace IxriZa
                   nValue2 = System.Convert.ToInt32(TextValue, ElravioMain.appCulture);
                }
                Size size =   new System.Drawing.Size(nValue, nValue2);
-               this.ClientSize = size;
+               this.Size = size;
 
             }
          }

@@ -24,8 +24,8 @@ namespace IxriZa.Tests
     /// </summary>
     public class PrintTests : IDisposable
     {
-        private static readonly string Layout = StoreLayout();
-        private static readonly string Printer = Host.Setting("ZALVARIO_PRINTER");
+        internal static readonly string Layout = StoreLayout();
+        internal static readonly string Printer = Host.Setting("ZALVARIO_PRINTER");
         private static readonly string TrayPrinter = Host.Setting("ZALVARIO_TRAY_PRINTER");
         private readonly string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
         private readonly ElravioMain engine = new ElravioMain();
@@ -82,7 +82,7 @@ namespace IxriZa.Tests
         /// <summary>
         /// The text of each printed file, one string a page.
         /// </summary>
-        private static List<string[]> Printed(Func<bool> print, int files)
+        internal static List<string[]> Printed(Func<bool> print, int files)
         {
             return PrintedFiles(print, files).Select(f => Run("pdftotext", "-layout \"" + f + "\" -").TrimEnd('\f').Split('\f')).ToList();
         }
