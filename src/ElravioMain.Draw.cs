@@ -117,20 +117,15 @@ namespace IxriZa
 
         private static List<string> GetValues(Dictionary<string, DataCategory> categories, string category, string field)
         {
-            DataCategory dataCategory;
-            DataField dataField;
-            if (categories.TryGetValue(category, out dataCategory) && dataCategory.Fields.TryGetValue(field, out dataField))
-                return dataField.Values;
-            return new List<string>();
+            DataField dataField = GetField(categories, category, field);
+            return dataField != null ? dataField.Values : new List<string>();
         }
 
-        private static int GetAmountFormatIndex(Dictionary<string, DataCategory> categories, string category, string field)
+        private static DataField GetField(Dictionary<string, DataCategory> categories, string category, string field)
         {
             DataCategory dataCategory;
             DataField dataField;
-            if (categories.TryGetValue(category, out dataCategory) && dataCategory.Fields.TryGetValue(field, out dataField))
-                return dataField.AmtFmtIndex;
-            return -1;
+            return categories.TryGetValue(category, out dataCategory) && dataCategory.Fields.TryGetValue(field, out dataField) ? dataField : null;
         }
 
         /// <summary>
@@ -220,10 +215,11 @@ namespace IxriZa
         private void DrawField(PageCanvas canvas, StubField field, StubRegion region, Dictionary<string, DataCategory> data,
             PrintJob job, StubFile stub, bool isLast)
         {
-            List<string> values = GetValues(data, field.Category.Name, field.Name);
+            DataField dataField = GetField(data, field.Category.Name, field.Name);
+            List<string> values = dataField != null ? dataField.Values : new List<string>();
             AmountFormat format = null;
-            int formatIndex = GetAmountFormatIndex(data, field.Category.Name, field.Name);
-            if (formatIndex >= 0 && formatIndex < AmountFormats.Count) format = AmountFormats[formatIndex];
+            if (dataField != null && dataField.AmtFmtIndex >= 0 && dataField.AmtFmtIndex < AmountFormats.Count)
+                format = AmountFormats[dataField.AmtFmtIndex];
 
             if (!field.IsMulti)
             {
