@@ -60,7 +60,7 @@ namespace Example
         }
 
         /// <summary>
-        /// Sends one check: payee, number, amount and date, and stubLines rows of paid documents.
+        /// Sends one check: payee, number, amount, date and memo, and stubLines rows of paid documents.
         /// </summary>
         public static void SendCheck(ElravioMain engine, int queue, int checkId, string payee, string amount, int stubLines)
         {
@@ -71,6 +71,7 @@ namespace Example
             engine.SendFieldValue("Check Number", (1000 + checkId).ToString());
             engine.SendFieldValue("Check Amount", amount);
             engine.SendFieldDateValue("Check Date", "7", "4", "2026");
+            engine.SendFieldValue("Memo Word Wrapping", "Payment for the invoices listed on the stub below, with thanks from " + payee);
             engine.SendFieldValue("MICR", "C00" + (1000 + checkId) + "C A123456789A 987654321C");
             engine.SendCategory("Stub Information");
             for (int i = 1; i <= stubLines; i++)

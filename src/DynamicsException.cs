@@ -1,8 +1,6 @@
 /*
- * Holds an exception that folds a numeric code and a category into its message, plus an internal
- * holder for the same three values. The two code-taking constructors format the text through
- * FormatMessage before it reaches the base Exception, then store Code and Category; the other
- * constructors leave them at 0 and null.
+ * Holds SavedException, an internal holder for an exception's numeric code, category and message;
+ * the exception class itself stands in Dynamics.cs.
  */
 using System;
 

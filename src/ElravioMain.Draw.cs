@@ -15,6 +15,7 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using PdfSharp.Drawing;
+using PdfSharp.Drawing.Layout;
 using PdfSharp.Fonts;
 using PdfSharp.Pdf;
 
@@ -144,14 +145,14 @@ namespace IxriZa
             if (bPreview) canvas.Fill(Color.White, new RectangleF(0, 0, stub.Width, stub.Height));
 
             foreach (StubPicture picture in stub.Pictures)
-                canvas.Image(LoadPicture(picture.FilePath), Bounds(picture), picture.AspectRatio);
+                canvas.Image(LoadPicture(picture.FilePath), BoxOf(picture), picture.AspectRatio);
             foreach (StubPicture picture in stub.DynPics)
             {
                 string value = GetValues(data, "Logical Fields", picture.Name).FirstOrDefault();
-                canvas.Image(LoadPicture(string.IsNullOrEmpty(value) ? picture.FilePath : value), Bounds(picture), picture.AspectRatio);
+                canvas.Image(LoadPicture(string.IsNullOrEmpty(value) ? picture.FilePath : value), BoxOf(picture), picture.AspectRatio);
             }
             foreach (StubBox box in stub.Boxes)
-                canvas.Rectangle(Color.Black, box.LineStyle, Bounds(box));
+                canvas.Rectangle(Color.Black, box.LineStyle, BoxOf(box));
             foreach (StubLine line in stub.Lines)
                 canvas.Line(Color.Black, line.LineStyle, line.Left, line.Top, line.Left + line.Width, line.Top + line.Height);
             foreach (StubLine line in stub.SigLines)
@@ -164,7 +165,7 @@ namespace IxriZa
             foreach (StubLabel label in stub.Labels)
             {
                 if (OnThisPage(label.OverflowFlag, isFirst, isLast))
-                    DrawText(canvas, label, label.Text, Bounds(label));
+                    DrawText(canvas, label, label.Text, BoxOf(label));
             }
 
             foreach (StubRegion region in stub.Regions)
@@ -197,7 +198,7 @@ namespace IxriZa
             }
         }
 
-        private static RectangleF Bounds(StubBase item)
+        private static RectangleF BoxOf(StubBase item)
         {
             return new RectangleF(item.Left, item.Top, item.Width, item.Height);
         }
@@ -225,7 +226,7 @@ namespace IxriZa
             {
                 string text = FormatValue(field, values.FirstOrDefault(), format);
                 if (!(field.HideWhenEmpty && string.IsNullOrEmpty(text)))
-                    DrawText(canvas, field, text, Bounds(field));
+                    DrawText(canvas, field, text, BoxOf(field));
                 return;
             }
 
@@ -312,13 +313,24 @@ namespace IxriZa
 
         /// <summary>
         /// Text in its field's font and alignment, white on black when asked, padded with the
-        /// fill character to the field's width.
+        /// fill character to the field's width, wrapped within the box when the field wraps, and
+        /// turned within the box when it is vertical, upside down or backwards.
         /// </summary>
         private void DrawText(PageCanvas canvas, StubText item, string text, RectangleF bounds)
         {
             Font font = GetFont(item.fName, item.fSize, item.fStyle).FontFont;
             StringAlignment align = item.Align == "Right" ? StringAlignment.Far
                 : item.Align == "Center" ? StringAlignment.Center : StringAlignment.Near;
+            // Turned text is drawn about the box's centre; vertical text runs down the page, so its
+            // lines run along the box's height.
+            object turned = null;
+            if (item.Vertical || item.UpsideDown || item.Backwards)
+            {
+                turned = canvas.Turn(bounds.X + bounds.Width / 2, bounds.Y + bounds.Height / 2,
+                    (item.Vertical ? 90 : 0) + (item.UpsideDown ? 180 : 0), item.Backwards);
+                SizeF size = item.Vertical ? new SizeF(bounds.Height, bounds.Width) : bounds.Size;
+                bounds = new RectangleF(-size.Width / 2, -size.Height / 2, size.Width, size.Height);
+            }
             if (!string.IsNullOrEmpty(item.FillChar) && !string.IsNullOrEmpty(text))
             {
                 SizeF fill = canvas.Measure(item.FillChar, font);
@@ -330,7 +342,8 @@ namespace IxriZa
                 }
             }
             if (item.WhiteOnBlack) canvas.Fill(Color.Black, bounds);
-            canvas.Text(text, font, item.WhiteOnBlack ? Color.White : Color.Black, bounds, align);
+            canvas.Text(text, font, item.WhiteOnBlack ? Color.White : Color.Black, bounds, align, item.WordWrap);
+            if (turned != null) canvas.Restore(turned);
         }
 
         private void DrawMicrLine(PageCanvas canvas, StubRegion region, string micr)
@@ -367,9 +380,16 @@ namespace IxriZa
             internal abstract void Line(Color color, DashStyle style, float x1, float y1, float x2, float y2);
             internal abstract void Rectangle(Color color, DashStyle style, RectangleF bounds);
             internal abstract void Fill(Color color, RectangleF bounds);
-            internal abstract void Text(string text, Font font, Color color, RectangleF bounds, StringAlignment align);
+            internal abstract void Text(string text, Font font, Color color, RectangleF bounds, StringAlignment align, bool wrap = false);
             internal abstract SizeF Measure(string text, Font font);
             internal abstract void DrawImage(Image image, RectangleF bounds);
+
+            /// <summary>
+            /// Moves the origin to (x, y) and turns what is drawn next by angle degrees clockwise,
+            /// mirrored left to right when asked, until Restore gets the state returned.
+            /// </summary>
+            internal abstract object Turn(float x, float y, float angle, bool mirror);
+            internal abstract void Restore(object state);
 
             internal void Image(Image image, RectangleF bounds, bool keepAspectRatio)
             {
@@ -414,12 +434,26 @@ namespace IxriZa
                 using (var brush = new SolidBrush(color)) g.FillRectangle(brush, bounds);
             }
 
-            internal override void Text(string text, Font font, Color color, RectangleF bounds, StringAlignment align)
+            internal override void Text(string text, Font font, Color color, RectangleF bounds, StringAlignment align, bool wrap = false)
             {
                 using (var brush = new SolidBrush(color))
                 using (var scaled = Scaled(font))
-                using (var format = new StringFormat { Alignment = align, FormatFlags = StringFormatFlags.NoWrap | StringFormatFlags.NoClip })
+                using (var format = new StringFormat { Alignment = align, FormatFlags = wrap ? StringFormatFlags.NoClip : StringFormatFlags.NoWrap | StringFormatFlags.NoClip })
                     g.DrawString(text, scaled, brush, bounds, format);
+            }
+
+            internal override object Turn(float x, float y, float angle, bool mirror)
+            {
+                GraphicsState state = g.Save();
+                g.TranslateTransform(x, y);
+                g.RotateTransform(angle);
+                if (mirror) g.ScaleTransform(-1, 1);
+                return state;
+            }
+
+            internal override void Restore(object state)
+            {
+                g.Restore((GraphicsState)state);
             }
 
             internal override SizeF Measure(string text, Font font)
@@ -471,7 +505,7 @@ namespace IxriZa
                 gfx.DrawRectangle(new XSolidBrush(ConvertToXColor(color)), ToPoints(bounds));
             }
 
-            internal override void Text(string text, Font font, Color color, RectangleF bounds, StringAlignment align)
+            internal override void Text(string text, Font font, Color color, RectangleF bounds, StringAlignment align, bool wrap = false)
             {
                 if (string.IsNullOrEmpty(text)) return;
                 var format = new XStringFormat
@@ -482,7 +516,30 @@ namespace IxriZa
                 };
                 XColor xColor = ConvertToXColor(color);
                 xColor.A = color.A / 255.0;
-                gfx.DrawString(text, ConvertToXFont(font), new XSolidBrush(xColor), ToPoints(bounds), format);
+                if (wrap)
+                {
+                    var formatter = new XTextFormatter(gfx)
+                    {
+                        Alignment = align == StringAlignment.Far ? XParagraphAlignment.Right
+                            : align == StringAlignment.Center ? XParagraphAlignment.Center : XParagraphAlignment.Left
+                    };
+                    formatter.DrawString(text, ConvertToXFont(font), new XSolidBrush(xColor), ToPoints(bounds), XStringFormats.TopLeft);
+                }
+                else gfx.DrawString(text, ConvertToXFont(font), new XSolidBrush(xColor), ToPoints(bounds), format);
+            }
+
+            internal override object Turn(float x, float y, float angle, bool mirror)
+            {
+                XGraphicsState state = gfx.Save();
+                gfx.TranslateTransform(x * Points, y * Points);
+                gfx.RotateTransform(angle);
+                if (mirror) gfx.ScaleTransform(-1, 1);
+                return state;
+            }
+
+            internal override void Restore(object state)
+            {
+                gfx.Restore((XGraphicsState)state);
             }
 
             internal override SizeF Measure(string text, Font font)

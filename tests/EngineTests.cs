@@ -65,7 +65,8 @@ namespace IxriZa.Tests
                 Assert.True(engine.AdjustBaseValue("VOIDFONTSIZE", "12"));
                 Assert.Equal(30, engine.VoidFontSize);
                 Assert.True(engine.AdjustBaseValue("VOIDFONTCOLORR", "300"));
-                Assert.Equal(211, engine.VoidFontColor.R);
+                System.Drawing.Color voidColor = engine.VoidFontColor;
+                Assert.Equal(211, voidColor.R);
                 Assert.True(engine.AdjustBaseValue("MICRFONTSIZE", "50"));
                 Assert.Equal(10f, engine.MICRFont.Size);
                 Assert.False(engine.AdjustBaseValue("NOSUCHNAME", "1"));

@@ -10,7 +10,7 @@ using Xunit;
 namespace IxriZa.Tests
 {
     /// <summary>
-    /// The preview window (J6), under Xvfb: its pages, paging, zoom, kept place, and printing.
+    /// The preview window under Xvfb: its pages, paging, zoom, kept place, and printing.
     /// </summary>
     public class PreviewTests : IDisposable
     {

@@ -92,7 +92,7 @@ namespace IxriZa.Tests
             return Run("pdfinfo", "\"" + file + "\"").Split('\n').First(l => l.StartsWith("Pages:")).Substring(6).Trim();
         }
 
-        // ---- Layouts and images from the host's database (J11) ----
+        // ---- Layouts and images from the host's database ----
 
         [Fact]
         public void FieldsOfAStoredLayoutAreListed()
@@ -144,7 +144,7 @@ namespace IxriZa.Tests
             Assert.Equal(DashStyle.Solid, stub.Lines[0].LineStyle);
         }
 
-        // ---- Printing on printers (J3, J12) ----
+        // ---- Printing on printers, with overflow, copies and trays ----
 
         [Fact]
         public void ACheckPrintsItsPayeeAmountAndDate()
@@ -220,7 +220,7 @@ namespace IxriZa.Tests
             Assert.False(engine.PrintCheck(0, 99, "Payables", Printer, "", Layout, "", "", "", ""));
         }
 
-        // ---- Printing to PDF files (J4) ----
+        // ---- Printing to PDF files ----
 
         [Fact]
         public void ChecksPrintToOnePdfFileWithTheirOverflowPages()
@@ -253,7 +253,25 @@ namespace IxriZa.Tests
             Assert.Equal("PDFFileName can not be blank", ElravioMain.LastErrorMessage);
         }
 
-        // ---- Existing PDFs through the PDF print utility (J5) ----
+        [Fact]
+        public void AWordWrappingFieldWrapsWithinItsBox()
+        {
+            string layout = Path.Combine(dir, "memo.stbx");
+            File.WriteAllText(layout, "<StubFile Name=\"memo.stbx\" Product=\"Payables\" Height=\"11.00\" Width=\"8.50\">"
+                + "<Region Type=\"Check Region\" Name=\"Check\" Top=\"0\" Left=\"0\" Height=\"350\" Width=\"800\" MICRLine=\"0\">"
+                + "<Field Type=\"Single Text\" Name=\"General Information::Memo Word Wrapping\" Top=\"80\" Left=\"100\" Height=\"80\""
+                + " Width=\"200\" FontName=\"Arial\" FontSize=\"10\" Align=\"Left\" FontStyle=\"Regular\" /></Region></StubFile>");
+            Host.SendCheck(engine, 1, 1, "Acme Supply Co", "1234.5", 0);
+            Assert.True(engine.PrintCheckToPDF(1, 1, "Payables", dir, "memo", Host.Attach(layout), "", ""));
+            Assert.True(engine.PrintQueue(1));
+            string[] lines = Run("pdftotext", "-layout \"" + Path.Combine(dir, "memo.pdf") + "\" -")
+                .Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0 && l != "\f").ToArray();
+            Assert.True(lines.Length > 1);
+            Assert.StartsWith("Payment for the invoices", lines.First());
+            Assert.EndsWith("Acme Supply Co", lines.Last());
+        }
+
+        // ---- Existing PDFs through the PDF print utility ----
 
         private string WritePdf(string text)
         {
