@@ -508,14 +508,10 @@ namespace IxriZa
             internal override void Text(string text, Font font, Color color, RectangleF bounds, StringAlignment align, bool wrap = false)
             {
                 if (string.IsNullOrEmpty(text)) return;
-                var format = new XStringFormat
-                {
-                    Alignment = align == StringAlignment.Far ? XStringAlignment.Far
-                        : align == StringAlignment.Center ? XStringAlignment.Center : XStringAlignment.Near,
-                    LineAlignment = XLineAlignment.Near
-                };
                 XColor xColor = ConvertToXColor(color);
                 xColor.A = color.A / 255.0;
+                XFont xFont = ConvertToXFont(font);
+                var brush = new XSolidBrush(xColor);
                 if (wrap)
                 {
                     var formatter = new XTextFormatter(gfx)
@@ -523,9 +519,16 @@ namespace IxriZa
                         Alignment = align == StringAlignment.Far ? XParagraphAlignment.Right
                             : align == StringAlignment.Center ? XParagraphAlignment.Center : XParagraphAlignment.Left
                     };
-                    formatter.DrawString(text, ConvertToXFont(font), new XSolidBrush(xColor), ToPoints(bounds), XStringFormats.TopLeft);
+                    formatter.DrawString(text, xFont, brush, ToPoints(bounds), XStringFormats.TopLeft);
+                    return;
                 }
-                else gfx.DrawString(text, ConvertToXFont(font), new XSolidBrush(xColor), ToPoints(bounds), format);
+                var format = new XStringFormat
+                {
+                    Alignment = align == StringAlignment.Far ? XStringAlignment.Far
+                        : align == StringAlignment.Center ? XStringAlignment.Center : XStringAlignment.Near,
+                    LineAlignment = XLineAlignment.Near
+                };
+                gfx.DrawString(text, xFont, brush, ToPoints(bounds), format);
             }
 
             internal override object Turn(float x, float y, float angle, bool mirror)
