@@ -22,7 +22,7 @@ namespace IxriZa
 		/// <param name="product">The product to use. If left blank "default" will be used</param>
 		/// <param name="pdfPath">The path where the PDF will be stored</param>
 		/// <param name="PdfFileName">The name of the pdf without an extension</param>
-		/// <param name="checkStubFileName">The name of the stub to be used for the check.  If left blank no stubs are used</param>
+		/// <param name="checkStubFileName">The name of the stub to be used for the check.  It must be given; a blank name fails with an error message</param>
 		/// <param name="overflowStubFileName">The name of the stub to be used for the overflows.  If left blank no stubs are used</param>
 		/// <param name="voidValue">The field value that will be found in the void field to indicate a void check</param>
 		/// <returns>Indicates is the function succeeded.  If the function returns false </returns>
@@ -188,7 +188,11 @@ namespace IxriZa
 				return false;
 			}
 			ActiveJob.CheckStub = GetStubFile(ActiveQueue, ActiveJob.CheckFileName, null, false);
-			if (ActiveJob.CheckStub == null) return false;
+			if (ActiveJob.CheckStub == null)
+			{
+				LastErrorMessage = "Check stub file is not valid: " + ActiveJob.CheckFileName;
+				return false;
+			}
 			ActiveJob.OverflowStub = GetStubFile(ActiveQueue, ActiveJob.OverflowFileName, null, false);
 			ActiveJob.CurrentStub = ActiveJob.CheckStub;
 			ActiveJob.MaxLines = CountLines(ActiveJob.Check.Categories, ActiveJob.CheckStub, ActiveJob.OverflowStub);
@@ -399,7 +403,7 @@ namespace IxriZa
 			if (PreviewWindow != null) PreviewWindow.Close();
 			PreviewWindow = new ElravioPreview(this);
 			PreviewWindow.Text = "Zalvario MICR Check Inquiry";
-			PreviewWindow.ShowDialog();
+			using (PreviewWindow) PreviewWindow.ShowDialog();
 		}
 		/// <summary>
 		/// Closes the preview window if one is open.

@@ -228,7 +228,11 @@ namespace IxriZa
             }
 
             ActiveJob.CheckStub = GetStubFile(ActiveQueue, ActiveJob.CheckFileName, null, false);
-            if (ActiveJob.CheckStub == null) return false;
+            if (ActiveJob.CheckStub == null)
+            {
+                LastErrorMessage = "Check stub file is not valid: " + ActiveJob.CheckFileName;
+                return false;
+            }
 
             ActiveJob.OverflowStub = GetStubFile(ActiveQueue, ActiveJob.OverflowFileName, null, false);
 
@@ -433,7 +437,8 @@ namespace IxriZa
 
             if (PreviewWindow != null) PreviewWindow.Close();
             PreviewWindow = new ElravioPreview(this) { Text = "Zalvario MICR Check Inquiry" };
-            PreviewWindow.ShowDialog();
+            // A closed modal window is only hidden, so it is disposed here.
+            using (PreviewWindow) PreviewWindow.ShowDialog();
         }
 
         [SuppressMessage("Microsoft.Design", "CA1031:DoNotCatchGeneralExceptionTypes")]

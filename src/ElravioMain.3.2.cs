@@ -277,6 +277,7 @@ namespace IxriZa
                         Trace.WriteLineIf(TraceLevelSwitch.TraceError, ">>>ERROR<<< ProcessCheck:" + LastErrorMessage);
                         Trace.WriteLineIf(TraceLevelSwitch.TraceError, ">>>ERROR<<< ProcessCheck: Skipping to next check");
                         MessageBox.Show(LastErrorMessage + "\r\rSkipping to next check");
+                        pd.Dispose();
                         GetNextJobInQueue();
                         return false;
                     }
@@ -291,6 +292,7 @@ namespace IxriZa
                         LastErrorMessage = Err.Message;
                         Trace.WriteLineIf(TraceLevelSwitch.TraceError, string.Format(appCulture, ">>>ERROR<<< ProcessCheck1 ({0}): {1}", Err.GetType(), LastErrorMessage));
                         Trace.WriteLineIf(TraceLevelSwitch.TraceError, Err.StackTrace);
+                        pd.Dispose();
                         return false;
 
                     }
@@ -430,12 +432,13 @@ namespace IxriZa
                     Trace.WriteLineIf(TraceLevelSwitch.TraceError, ">>>ERROR<<< ProcessCheck:" + LastErrorMessage);
                     Trace.WriteLineIf(TraceLevelSwitch.TraceError, ">>>ERROR<<< ProcessCheck: Skipping to next check");
                     MessageBox.Show(LastErrorMessage + "\r\rSkipping to next check");
+                    pd.Dispose();
                     GetNextJobInQueue();
                     return false;
                 }
 
-                pd.Print();
-                pd.Dispose();
+                try { pd.Print(); }
+                finally { pd.Dispose(); }
             }
             return true;
 

@@ -345,6 +345,7 @@ namespace IxriZa
                         Trace.WriteLineIf(TraceLevelSwitch.TraceError, ">>>ERROR<<< ProcessCheck:" + LastErrorMessage);
                         Trace.WriteLineIf(TraceLevelSwitch.TraceError, ">>>ERROR<<< ProcessCheck: Skipping to next check");
                         MessageBox.Show(LastErrorMessage + "\r" + "\rSkipping to next check");
+                        pd.Dispose();
                         GetNextJobInQueue();
                         return false;
                     }
@@ -361,6 +362,7 @@ namespace IxriZa
                         LastErrorMessage = ex.Message;
                         Trace.WriteLineIf(TraceLevelSwitch.TraceError, string.Format(appCulture, ">>>ERROR<<< ProcessCheck1 ({0}): {1}", ex.GetType(), LastErrorMessage));
                         Trace.WriteLineIf(TraceLevelSwitch.TraceError, ex.StackTrace);
+                        pd.Dispose();
                         return false;
                     }
                 }
@@ -492,13 +494,14 @@ namespace IxriZa
                         Trace.WriteLineIf(TraceLevelSwitch.TraceError, ">>>ERROR<<< ProcessCheck:" + LastErrorMessage);
                         Trace.WriteLineIf(TraceLevelSwitch.TraceError, ">>>ERROR<<< ProcessCheck: Skipping to next check");
                         MessageBox.Show(LastErrorMessage + "\r" + "\rSkipping to next check");
+                        pd.Dispose();
                         GetNextJobInQueue();
                         return false;
                     }
-                    // There is no try block here: an exception from Print leaves this method and
-                    // is caught by PrintQueue, which returns false.
-                    pd.Print();
-                    pd.Dispose();
+                    // There is no catch here: an exception from Print leaves this method and is
+                    // caught by PrintQueue, which returns false.
+                    try { pd.Print(); }
+                    finally { pd.Dispose(); }
                 }
             }
             return true;

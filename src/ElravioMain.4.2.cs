@@ -108,6 +108,8 @@ namespace IxriZa
 					}
 				}
 				DataDate dt = new DataDate();
+				dt.Day = IntParse(day);
+				dt.Year = IntParse(year);
 				dt.Month = IntParse(month);
 				if (dt.Month < 1) 
 				{
@@ -124,8 +126,6 @@ namespace IxriZa
 						String.Format(appCulture, ">>>ERROR<<< SendFieldDateValue: Month is > 12 ({0})", month));
 					dt.Month = 13;
 				}
-				dt.Day = IntParse(day);
-				dt.Year = IntParse(year);
 				CurrentField.Values.Add(dt.ToString());
 				CurrentField.dataType = typeof(DataDate);
 				return true;
@@ -631,7 +631,8 @@ namespace IxriZa
 			{
 				R = gColor.R, 
 				G = gColor.G, 
-				B = gColor.B
+				B = gColor.B,
+				A = gColor.A / 255.0
 			};
 		}
 
@@ -688,7 +689,7 @@ namespace IxriZa
 			{
 				return PdfSharp.Drawing.XFontStyle.Underline;
 			}
-			return PdfSharp.Drawing.XFontStyle.Bold;
+			return (PdfSharp.Drawing.XFontStyle)gFontStyle;
 		}
 
 		/// <summary>

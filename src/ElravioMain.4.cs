@@ -142,8 +142,9 @@ namespace IxriZa
                 }
                 DataDate dValue = new DataDate();
 
-                // The month is parsed before Day and Year are assigned. The sum test below
-                // therefore reads whatever values DataDate starts with for those two fields.
+                // Day and Year are parsed first, so the sum test below sees all three parts.
+                dValue.Day = IntParse(day);
+                dValue.Year = IntParse(year);
                 dValue.Month = IntParse(month);
                 if (dValue.Month < 1)
                 {
@@ -164,8 +165,6 @@ namespace IxriZa
                     dValue.Month = 13;
                 }
 
-                dValue.Day = IntParse(day);
-                dValue.Year = IntParse(year);
                 CurrentField.Values.Add(dValue.ToString());
                 CurrentField.dataType = typeof(DataDate);
                 return true;
@@ -782,8 +781,8 @@ namespace IxriZa
         }
 
         /// <summary>
-        /// Only the red, green and blue channels are copied into the PdfSharp color. The source
-        /// color's alpha is not copied.
+        /// The red, green and blue channels and the alpha (0-255 becomes 0-1) are copied into the
+        /// PdfSharp color.
         /// </summary>
         private static XPaper.XColor ConvertToXColor(Color gColor)
         {
@@ -791,6 +790,7 @@ namespace IxriZa
             xColor.R = gColor.R;
             xColor.G = gColor.G;
             xColor.B = gColor.B;
+            xColor.A = gColor.A / 255.0;
             return xColor;
         }
         /// <summary>
@@ -826,7 +826,8 @@ namespace IxriZa
             }
         }
         /// <summary>
-        /// Compares the whole FontStyle value with each single flag in turn.
+        /// Compares the whole FontStyle value with each single flag in turn; a combination keeps
+        /// all its flags.
         /// </summary>
         private static XPaper.XFontStyle ConvertToXFontStyle(FontStyle gFontStyle)
         {
@@ -849,9 +850,9 @@ namespace IxriZa
             }
             else
             {
-                // Any other value becomes Bold, including Bold itself and any combination of flags
-                // such as Bold | Italic.
-                return XPaper.XFontStyle.Bold;
+                // Bold, and any combination of flags such as Bold | Italic, keeps its flags: the
+                // two enums give each flag the same value.
+                return (XPaper.XFontStyle)gFontStyle;
             }
         }
         /// <summary>

@@ -82,33 +82,39 @@ namespace IxriZa
                         break;
 					case "HashColor":
 						HashColor = IntParse(value,175);
-						if (HashColor < 0 || HashColor > 256)
+						if (HashColor < 0 || HashColor > 255)
 							HashColor = 175;
 						break;
 					case "MICRFontSize":
                         MicrFontSize = FloatParse(value, 10);
 						if (MicrFontSize < 5 || MicrFontSize > 40)
 							MicrFontSize = 10;
+						MICRFont.Dispose();
 						MICRFont = new Font(MICRff, MicrFontSize,System.Drawing.FontStyle.Regular);
 						if (MicrFontWeight != 400)
 						{
 							LOGFONT lf = new LOGFONT();
 							MICRFont.ToLogFont(lf);
 							lf.lfWeight = MicrFontWeight;
-							MICRFont = Font.FromLogFont(lf);		
+							Font weighted = Font.FromLogFont(lf);
+							MICRFont.Dispose();
+							MICRFont = weighted;
 						}
 						break;
 					case "MICRFontWeight":
 						MicrFontWeight = IntParse(value,400);
 						if (MicrFontWeight < 0 || MicrFontWeight > 1000)
 							MicrFontWeight = 400;
+						MICRFont.Dispose();
 						MICRFont = new Font(MICRff, MicrFontSize,System.Drawing.FontStyle.Regular);
 						if (MicrFontWeight != 400)
 						{
 							LOGFONT lf = new LOGFONT();
 							MICRFont.ToLogFont(lf);
 							lf.lfWeight = MicrFontWeight;
-							MICRFont = Font.FromLogFont(lf);		
+							Font weighted = Font.FromLogFont(lf);
+							MICRFont.Dispose();
+							MICRFont = weighted;
 						}
 						break;			
 					default:
@@ -453,6 +459,7 @@ namespace IxriZa
 					p.Checks.Clear();
 					p.PrintJobs.Clear();
 					p.ClearImages();	
+					p.stubFiles.Clear();
 					p.extFiles.Clear();
 					p.dynPictureFieldsOnStub.Clear();
 					p.checkData.Remove(0, p.checkData.Length);

@@ -509,7 +509,6 @@ namespace IxriZa
             {
                 if (string.IsNullOrEmpty(text)) return;
                 XColor xColor = ConvertToXColor(color);
-                xColor.A = color.A / 255.0;
                 XFont xFont = ConvertToXFont(font);
                 var brush = new XSolidBrush(xColor);
                 if (wrap)

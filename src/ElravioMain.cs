@@ -115,9 +115,9 @@ namespace IxriZa
 
                     case "HASHCOLOR":
                         HashColor = IntParse(value, 175);
-                        // Values from 0 through 256 are kept and anything else becomes 175, so -4
+                        // Values from 0 through 255 are kept and anything else becomes 175, so -4
                         // becomes 175.
-                        if (HashColor < 0 || HashColor > 256) HashColor = 175; // 75 percent gray
+                        if (HashColor < 0 || HashColor > 255) HashColor = 175; // 75 percent gray
                         break;
 
                     case "MICRFONTSIZE":
@@ -127,6 +127,7 @@ namespace IxriZa
                         if (MicrFontSize < 5 || MicrFontSize > 40) MicrFontSize = 10;
                         // The MICR font is rebuilt here from the stored family, size and weight,
                         // so later text uses the new size.
+                        MICRFont.Dispose();
                         MICRFont = new System.Drawing.Font(MICRff, MicrFontSize, FontStyle.Regular);
                         // 400 is the normal LOGFONT weight, so only a non-normal weight goes
                         // through the LOGFONT round trip.
@@ -138,7 +139,9 @@ namespace IxriZa
                             // weight, which System.Drawing.Font cannot set directly.
                             MICRFont.ToLogFont(logFont);
                             logFont.lfWeight = MicrFontWeight;
-                            MICRFont = Font.FromLogFont(logFont);
+                            Font weighted = Font.FromLogFont(logFont);
+                            MICRFont.Dispose();
+                            MICRFont = weighted;
                         }
                         break;
 
@@ -149,13 +152,16 @@ namespace IxriZa
                         if (MicrFontWeight < 0 || MicrFontWeight > 1000) MicrFontWeight = 400;
                         // Both MICR cases rebuild the font from the stored size and weight, so the
                         // font matches the latest values of both, whichever was set last.
+                        MICRFont.Dispose();
                         MICRFont = new System.Drawing.Font(MICRff, MicrFontSize, FontStyle.Regular);
                         if (MicrFontWeight != 400)
                         {
                             LOGFONT logFont = new LOGFONT();
                             MICRFont.ToLogFont(logFont);
                             logFont.lfWeight = MicrFontWeight;
-                            MICRFont = Font.FromLogFont(logFont);
+                            Font weighted = Font.FromLogFont(logFont);
+                            MICRFont.Dispose();
+                            MICRFont = weighted;
                         }
                         break;
 
@@ -656,7 +662,7 @@ namespace IxriZa
         }
 
         /// <summary>
-        /// Clears a queue's jobs, checks, images and data and then removes it from QueueList,
+        /// Clears a queue's jobs, checks, images, stub files and data and then removes it from QueueList,
         /// except queue 0, which is emptied but always kept. Returns false with a message when the
         /// queue does not exist.
         /// </summary>
@@ -673,6 +679,7 @@ namespace IxriZa
                     ActiveQueue.Checks.Clear();
                     ActiveQueue.PrintJobs.Clear();
                     ActiveQueue.ClearImages();
+                    ActiveQueue.stubFiles.Clear();
                     ActiveQueue.extFiles.Clear();
                     ActiveQueue.dynPictureFieldsOnStub.Clear();
                     ActiveQueue.checkData.Remove(0, ActiveQueue.checkData.Length);

@@ -251,6 +251,8 @@ namespace IxriZa.Tests
             Assert.Equal("PDFPath can not be blank", ElravioMain.LastErrorMessage);
             Assert.False(engine.PrintCopyToPDF(1, 1, "Payables", dir, "", Layout, "", ""));
             Assert.Equal("PDFFileName can not be blank", ElravioMain.LastErrorMessage);
+            Assert.False(engine.PrintCopyToPDF(1, 1, "Payables", dir, "x", "", "", ""));
+            Assert.Equal("Check stub file is not valid: ", ElravioMain.LastErrorMessage);
         }
 
         [Fact]
@@ -269,6 +271,26 @@ namespace IxriZa.Tests
             Assert.True(lines.Length > 1);
             Assert.StartsWith("Payment for the invoices", lines.First());
             Assert.EndsWith("Acme Supply Co", lines.Last());
+        }
+
+        [Fact]
+        public void PdfTextKeepsCombinedFontStylesAndFilledBoxesStayOpaque()
+        {
+            string layout = Path.Combine(dir, "styles.stbx");
+            File.WriteAllText(layout, "<StubFile Name=\"styles.stbx\" Product=\"Payables\" Height=\"11.00\" Width=\"8.50\">"
+                + "<Region Type=\"Check Region\" Name=\"Check\" Top=\"0\" Left=\"0\" Height=\"350\" Width=\"800\" MICRLine=\"0\">"
+                + "<Field Type=\"Label\" Name=\"Plain\" Top=\"20\" Left=\"100\" Height=\"20\" Width=\"200\" FontName=\"Arial\" FontSize=\"10\" Align=\"Left\" FontStyle=\"Regular\" />"
+                + "<Field Type=\"Label\" Name=\"Boxed\" Top=\"100\" Left=\"100\" Height=\"100\" Width=\"300\" FontName=\"Arial\" FontSize=\"10\" Align=\"Left\" FontStyle=\"Regular\" WhiteOnBlack=\"1\" />"
+                + "<Field Type=\"Label\" Name=\"Styled\" Top=\"250\" Left=\"100\" Height=\"20\" Width=\"200\" FontName=\"Arial\" FontSize=\"10\" Align=\"Left\" FontStyle=\"Bold Italic\" />"
+                + "</Region></StubFile>");
+            Host.SendCheck(engine, 1, 1, "Acme Supply Co", "1234.5", 0);
+            Assert.True(engine.PrintCheckToPDF(1, 1, "Payables", dir, "styles", Host.Attach(layout), "", ""));
+            Assert.True(engine.PrintQueue(1));
+            string pdf = Path.Combine(dir, "styles.pdf");
+            Assert.Contains("BoldItalic", Run("pdffonts", "\"" + pdf + "\""));
+            Run("pdftoppm", "-r 50 -png -singlefile \"" + pdf + "\" \"" + Path.Combine(dir, "styles") + "\"");
+            using (var page = new Bitmap(Path.Combine(dir, "styles.png")))
+                Assert.True(page.GetPixel(160, 80).GetBrightness() < 0.5f);
         }
 
         // ---- Existing PDFs through the PDF print utility ----
