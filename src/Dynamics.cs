@@ -191,10 +191,11 @@ namespace IxriZa {
     /////////////////////////////////////////////////////
 
     private void ShowStubFile() {
-      // Every child node of the root becomes a region, in document order.
+      // Every child element of the root becomes a region, in document order.
       XmlNode xReg = xStb.DocumentElement;
       for (XmlNode xFld = xReg.FirstChild; xFld != null; xFld = xFld.NextSibling) {
-
+        // A comment or other non-element node has no attributes and is no region.
+        if (xFld.NodeType != XmlNodeType.Element) continue;
         stbfile.Regions.Add(ShowRegion(xFld));
 
       }
@@ -270,7 +271,7 @@ namespace IxriZa {
       // Children are handled in order, so a later "MICR Line" child overwrites the MICR settings
       // taken from the region's own attributes.
       for (XmlNode xFld = xReg.FirstChild; xFld != null; xFld = xFld.NextSibling) {
-        ShowNode(xFld);
+        if (xFld.NodeType == XmlNodeType.Element) ShowNode(xFld);
       }
 
       return CurrentRegion;

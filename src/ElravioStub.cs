@@ -108,6 +108,8 @@ namespace IxriZa
             for( XmlNode xNode = xElravio.FirstChild; xNode != null;
                                             xNode = xNode.NextSibling )
             {
+                // A comment or other non-element node has no attributes and is no region.
+                if (xNode.NodeType != XmlNodeType.Element) continue;
                 stbfile.Regions.Add(ShowRegion(xNode));
             }
 
@@ -182,8 +184,7 @@ namespace IxriZa
             for (XmlNode xFld = xReg.FirstChild; xFld != null;
                                                      xFld = xFld.NextSibling)
             {
-
-                ShowNode(xFld);
+                if (xFld.NodeType == XmlNodeType.Element) ShowNode(xFld);
             }
 
             return CurrentRegion;

@@ -632,15 +632,15 @@ namespace IxriZa
 				FontStyleString = "";
 			
 			if((FontStyle & 1) == 1)
-				FontStyleString = "Bold ";
+				FontStyleString += "Bold ";
 
 			if((FontStyle & 2) == 2)
-				FontStyleString = "Italic ";
+				FontStyleString += "Italic ";
 
 			if((FontStyle & 4) == 4)
-				FontStyleString = "Underline ";
+				FontStyleString += "Underline ";
 			if((FontStyle & 8) == 8)
-				FontStyleString = "Strikeout ";
+				FontStyleString += "Strikeout ";
 
 			AddAttr(xAttList, "FontStyle", FontStyleString);
 		}
@@ -865,8 +865,11 @@ namespace IxriZa
             {
                 Bits = AddtoStringArrayCfg1(Bits, 14, 15);
             }
-            ParseBase(xRegion, "Field", "Multi Text Reverse");
-            ParseMaxWidth();
+            if (CheckBits(14, "Multi Text Reverse"))
+            {
+                ParseBase(xRegion, "Field", "Multi Text Reverse");
+                ParseMaxWidth();
+            }
         }
 
         public void ParseMultiNumeric()

@@ -809,10 +809,9 @@ namespace IxriZa
 		{
 			int iFontStyle;
 			string sFontStyle;
-			// Bits[13] is a bit mask, and each matching bit replaces the string, so the highest
-			// set bit wins. For example, 3 gives "Italic " and 12 gives "Strikeout ". 0 gives
-			// "Regular ", and a value such as 16 with none of the low four bits set gives "". The
-			// trailing space is stored.
+			// Bits[13] is a bit mask, and each matching bit adds its name, so 3 gives
+			// "Bold Italic " and 12 gives "Underline Strikeout ". 0 gives "Regular ", and a value
+			// such as 16 with none of the low four bits set gives "". The trailing space is stored.
 			iFontStyle = ElravioMain.IntParse(Bits[13]);
             if (iFontStyle == 0)
                 sFontStyle = "Regular ";
@@ -820,19 +819,19 @@ namespace IxriZa
                 sFontStyle = "";
 			if ((iFontStyle & 1) == 1)
 			{
-				sFontStyle = "Bold ";
+				sFontStyle += "Bold ";
 			}
 			if ((iFontStyle & 2) == 2)
 			{
-				sFontStyle = "Italic ";
+				sFontStyle += "Italic ";
 			}
 			if ((iFontStyle & 4) == 4)
 			{
-				sFontStyle = "Underline ";
+				sFontStyle += "Underline ";
 			}
 			if ((iFontStyle & 8) == 8)
 			{
-				sFontStyle = "Strikeout ";
+				sFontStyle += "Strikeout ";
 			}
 			AddAttr(xAttList, "FontStyle", sFontStyle);
 		}
@@ -1137,8 +1136,11 @@ namespace IxriZa
 			{
 				Bits = AddtoStringArrayCfg1(Bits, 14, 15);
 			}
-			ParseBase(xRegion, "Field", "Multi Text Reverse");
-			ParseMaxWidth();
+			if (CheckBits(14, "Multi Text Reverse"))
+			{
+				ParseBase(xRegion, "Field", "Multi Text Reverse");
+				ParseMaxWidth();
+			}
 		}
 
 		/// <summary>

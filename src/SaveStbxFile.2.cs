@@ -386,7 +386,7 @@ namespace IxriZa {
                     xNode.AppendChild(pCDATANode);
                 }
 
-                result = "<!--" + pXMLDoc.OuterXml + "-->";
+                result = "<!--" + pXMLDoc.OuterXml.Replace("--", "-&#45;") + "-->";
             }
 
             catch (Exception ex) {

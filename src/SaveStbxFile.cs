@@ -215,6 +215,9 @@ namespace IxriZa
                     }
                 }
 
+                // Fields ahead of any region have no region to go in, and are skipped.
+                if (newNode == null) continue;
+
                 // add the rest of the fields
                 XmlNodeList cNodeList = curNode.ChildNodes;
                 // MICR children are skipped here because the repositioned copy was already

@@ -70,9 +70,9 @@ namespace IxriZa
                     nodePicData.Value = Convert.ToBase64String(zippedData);
                     curNode.AppendChild(nodePicData);
                 }
-                // Base64 text contains no hyphens, so the picture data cannot produce the "--"
-                // sequence that would end the comment early.
-                xmlString = "<!--" + xmlDoc.OuterXml + "-->";
+                // Base64 text contains no hyphens, so only a name can hold the "--" that a comment
+                // may not; it is written as "-&#45;", which reads back as "--".
+                xmlString = "<!--" + xmlDoc.OuterXml.Replace("--", "-&#45;") + "-->";
             }
             catch (Exception e)
             {

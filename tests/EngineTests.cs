@@ -36,6 +36,26 @@ namespace IxriZa.Tests
             var field = (XmlElement)doc.SelectSingleNode("//Field[@Name='Stub Information::Amount Paid']");
             Assert.Equal("Multi Currency", field.GetAttribute("Type"));
             Assert.Equal("1", field.GetAttribute("Total"));
+
+            // Font style 3 is bold and italic together.
+            string styled = TempCopy("sample.stb");
+            var latin1 = System.Text.Encoding.GetEncoding(28591);
+            File.WriteAllText(styled, File.ReadAllText(styled, latin1).Replace("\u00ffArial\u00ff9\u00ff1\u00ff1\r\n", "\u00ffArial\u00ff9\u00ff1\u00ff3\r\n"), latin1);
+            using (var engine = new ElravioMain()) Assert.True(engine.ConvertStbToStbx(styled));
+            doc.Load(Path.ChangeExtension(styled, ".stbx"));
+            Assert.Equal("Bold Italic", ((XmlElement)doc.SelectSingleNode("//Field[@Name='Date']")).GetAttribute("FontStyle"));
+        }
+
+        [Fact]
+        public void PicturesPackedAfterALayoutReadBackUnderTheirNames()
+        {
+            var doc = new XmlDocument();
+            doc.LoadXml("<StubFile Name=\"a.stbz\" />");
+            using (var image = new System.Drawing.Bitmap(4, 4))
+                doc.InnerXml += SaveStbzFile.ExportImagesToXMLComment(new Dictionary<string, System.Drawing.Image> { { "logo--v2.png", image } });
+            Dictionary<string, System.Drawing.Image> images;
+            Assert.True(ReadStubFile.ReadXML(doc, out images));
+            Assert.Equal(4, images["logo--v2.png"].Width);
         }
 
         [Fact]
@@ -51,6 +71,10 @@ namespace IxriZa.Tests
                 Assert.Equal(string.Empty, errors);
                 Assert.False(engine.ValidateStb(bad, out errors));
                 Assert.Contains("Label", errors);
+                // A short Multi Text Reverse record is reported like any other.
+                File.WriteAllBytes(bad, File.ReadAllBytes(good).Concat(System.Text.Encoding.ASCII.GetBytes("257|Stub Information::Memo|0|20|-395|200|-650|0|0|0|Arial|9\r\n").Select(b => b == (byte)'|' ? (byte)0xFF : b)).ToArray());
+                Assert.False(engine.ValidateStb(bad, out errors));
+                Assert.Contains("Multi Text Reverse", errors);
                 Assert.False(engine.ValidateStb(Path.ChangeExtension(bad, ".txt"), out errors));
             }
         }
