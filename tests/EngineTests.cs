@@ -59,6 +59,21 @@ namespace IxriZa.Tests
         }
 
         [Fact]
+        public void WithoutTheHostsComponentALayoutConvertsAndTheEngineCloses()
+        {
+            string stb = TempCopy("sample.stb");
+            // An empty registry: the host's component is not installed.
+            var start = new System.Diagnostics.ProcessStartInfo("mono", "Example.exe convert \"" + stb + "\"") { UseShellExecute = false, RedirectStandardOutput = true };
+            start.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.GetDirectoryName(stb);
+            using (var host = System.Diagnostics.Process.Start(start))
+            {
+                Assert.Equal(Path.ChangeExtension(stb, ".stbx"), host.StandardOutput.ReadToEnd().Trim());
+                host.WaitForExit();
+                Assert.Equal(0, host.ExitCode);
+            }
+        }
+
+        [Fact]
         public void ValidateStbReportsBadRecords()
         {
             string good = TempCopy("sample.stb");

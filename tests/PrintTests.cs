@@ -116,9 +116,13 @@ namespace IxriZa.Tests
             Assert.Equal(10003, code);
             using (var other = new ElravioMain())
             {
-                other.SetCredentials("DYNAMICS", "TWO", Host.Setting("ZALVARIO_DSN"), "zalvario", "wrong");
+                Assert.False(other.SetCredentials("DYNAMICS", "TWO", Host.Setting("ZALVARIO_DSN"), "zalvario", "wrong"));
                 Assert.Equal(0, other.LoadStbxForParse(1, Layout));
             }
+            // A refused login leaves the engine ready for the right one.
+            Assert.False(engine.SetCredentials("DYNAMICS", "TWO", Host.Setting("ZALVARIO_DSN"), "zalvario", "wrong"));
+            Assert.True(Host.Login(engine));
+            Assert.NotEqual(0, engine.LoadStbxForParse(1, Layout));
         }
 
         [Fact]

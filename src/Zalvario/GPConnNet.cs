@@ -226,8 +226,11 @@ namespace Zalvario
         [SuppressMessage("Microsoft.Design", "CA1031:DoNotCatchGeneralExceptionTypes")]
         internal bool GetGPConnection(string dbName, string dsnName, string userName, string password)
         {
+            if (odbcConn != null)
+                odbcConn.Dispose();
             odbcConn = null;
             gpConnObject = null;
+            currentGPConnObj = null;
             bool siSwitch = false;
             if (!string.IsNullOrEmpty(dbName))
             {
@@ -261,6 +264,7 @@ namespace Zalvario
                     }
                     else
                     {
+                        gpConnObject = null;
                         Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>> ERROR <<< GPConn object returncode: " + returnCode);
                     }
                 }
@@ -286,6 +290,9 @@ namespace Zalvario
             {
                 gpConnObject = null;
             }
+            // Without the host's component there is nothing to shut down.
+            if (this.gpConnType == null)
+                return;
             this.gpConnType.InvokeMember("Shutdown",
                                          BindingFlags.InvokeMethod,
                                          null,
@@ -405,10 +412,11 @@ namespace Zalvario
                                                             "SELECT BinaryBlob, fileName FROM {0} WHERE Attachment_ID=?",
                                                             coAttachmentTableName),
                                               odbcConn);
+            OdbcDataReader dataReader = null;
             try
             {
                 cmd.Parameters.AddWithValue("@attachmentID", attachmentId.ToLower(ElravioMain.appCulture));
-                OdbcDataReader dataReader = cmd.ExecuteReader();
+                dataReader = cmd.ExecuteReader();
                 if (dataReader != null && dataReader.HasRows)
                 {
                     object[] dataReaderResultArray = new object[5];
@@ -441,6 +449,8 @@ namespace Zalvario
             }
             finally
             {
+                if (dataReader != null)
+                    dataReader.Dispose();
                 cmd.Dispose();
             }
             return retVal;
@@ -698,7 +708,7 @@ namespace Zalvario
 
                         if (dataReaderResult >= 2)
                         {
-                            if (dataReaderResultArray[0] == null)
+                            if (dataReaderResultArray[0] == null || dataReaderResultArray[0] == DBNull.Value)
                             {
                                 Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< BinaryBlob column returned null.");
                                 return false;
@@ -978,6 +988,7 @@ namespace Zalvario
                 ImagePreviewWindow.Location = new Point(originX, originY);
                 ImagePreviewWindow.ClientSize = new Size(width, height);
                 ImagePreviewWindow.Text = caption;
+                ImagePreviewWindow.FormClosed -= new FormClosedEventHandler(ImagePreviewWindow_FormClosed);
                 ImagePreviewWindow.FormClosed += new FormClosedEventHandler(ImagePreviewWindow_FormClosed);
             }
 
@@ -1633,11 +1644,12 @@ namespace Zalvario
             iBytes = new byte[0];
             fileName = string.Empty;
             OdbcCommand cmd = new OdbcCommand(string.Format(ElravioMain.appCulture, "SELECT BinaryBlob, fileName FROM {0} WHERE Attachment_ID=?", tableName), odbcConn);
+            OdbcDataReader dataReader = null;
             try
             {
                 cmd.Parameters.AddWithValue("@attachmentID", attachmentID.ToUpper(ElravioMain.appCulture));
                 Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceInfo, string.Format(ElravioMain.appCulture, "ODBC Command: {0}", cmd.CommandText));
-                OdbcDataReader dataReader = cmd.ExecuteReader();
+                dataReader = cmd.ExecuteReader();
                 if (dataReader != null && dataReader.HasRows)
                 {
                     object[] dataReaderResultArray = new object[5];
@@ -1671,6 +1683,12 @@ namespace Zalvario
             {
                 string error = "FileRetrieve: " + ex.Message;
                 Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< " + error);
+            }
+            finally
+            {
+                if (dataReader != null)
+                    dataReader.Dispose();
+                cmd.Dispose();
             }
             return false;
         }
@@ -1854,6 +1872,7 @@ namespace Zalvario
                     Bitmap bitmap = new Bitmap(retImage.Width, retImage.Height, PixelFormat.Format24bppRgb);
                     g = Graphics.FromImage(bitmap);
                     g.DrawImage(retImage, new Rectangle(0, 0, retImage.Width, retImage.Height));
+                    retImage.Dispose();
                     retImage = bitmap;
                 }
             }
