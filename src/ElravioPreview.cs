@@ -168,8 +168,8 @@ namespace IxriZa
          this.PageIndex = 0;
          this.SetButtons();
 
-         // PageResize dereferences Main.ActiveJob, so it runs only when a first page exists. With
-         // zero pages the scroll bars keep their designer settings.
+         // PageResize needs Main.ActiveJob, so it runs only when a first page exists. With zero
+         // pages the scroll bars keep their designer settings.
          if (this.PageCount > 0)
          {
              VPage p = this.PageList[0];
@@ -296,8 +296,11 @@ namespace IxriZa
                   if (this.vScrollBar1.Value > 0) tempY = tempY + this.vScrollBar1.Value;
                   tempY = tempY / oldzoom;
 
-                  // New ranges must be set before the new offsets are assigned.
+                  // New ranges must be set before the new offsets are assigned, and the offsets
+                  // are clamped to them.
                   this.PageResize();
+                  hVal2 = this.hScrollBar1.Maximum - this.hScrollBar1.LargeChange;
+                  vVal2 = this.vScrollBar1.Maximum - this.vScrollBar1.LargeChange;
 
                   if (this.hScrollBar1.Maximum > this.hScrollBar1.LargeChange)
                   {
@@ -334,10 +337,11 @@ namespace IxriZa
 
       /// <summary>
       /// Derives the scaled page size from the active job's stub and fits both scroll bars to it.
-      /// Main.ActiveJob must not be null when this runs.
+      /// With no active job, as when the queue has no pages, there is nothing to fit.
       /// </summary>
       private void PageResize()
       {
+         if (this.Main.ActiveJob == null) return;
          StubFile MyStub = this.Main.ActiveJob.CheckStub;
          if (this.Main.ActiveJob.IsOverflow)
          {
@@ -403,7 +407,9 @@ namespace IxriZa
          // limit.
          this.context.MaximumBuffer = new Size(this.Preview1.Width + 1, this.Preview1.Height + 1);
 
-         // establish buffered graphics and add objects to be painted
+         // establish buffered graphics and add objects to be painted; the last paint's buffer is
+         // released first
+         if (this.grafx != null) this.grafx.Dispose();
          this.grafx = this.context.Allocate(e.Graphics, new Rectangle(0, 0, this.Preview1.Width, this.Preview1.Height));
          // The gray fill is all that shows when there is no page.
          this.grafx.Graphics.FillRectangle(this.GrayBrush, 0, 0, Preview1.Width, Preview1.Height);
@@ -765,12 +771,13 @@ namespace IxriZa
 
         private void ElravioPreview_FormClosing(object sender, FormClosingEventArgs e)
         {
-            // Saves the outer bounds. The zoom choice is saved separately by ChangeZoom whenever
-            // it changes.
-            this.Main.properties["PreviewWindowPositionY"] = this.Top.ToString(ElravioMain.appCulture);
-            this.Main.properties["PreviewWindowPositionX"] = this.Left.ToString(ElravioMain.appCulture);
-            this.Main.properties["PreviewWindowSizeH"] = this.Height.ToString(ElravioMain.appCulture);
-            this.Main.properties["PreviewWindowSizeW"] = this.Width.ToString(ElravioMain.appCulture);
+            // Saves the outer bounds, those of the normal window when it is minimized or
+            // maximized. The zoom choice is saved separately by ChangeZoom whenever it changes.
+            Rectangle bounds = this.WindowState == FormWindowState.Normal ? this.Bounds : this.RestoreBounds;
+            this.Main.properties["PreviewWindowPositionY"] = bounds.Top.ToString(ElravioMain.appCulture);
+            this.Main.properties["PreviewWindowPositionX"] = bounds.Left.ToString(ElravioMain.appCulture);
+            this.Main.properties["PreviewWindowSizeH"] = bounds.Height.ToString(ElravioMain.appCulture);
+            this.Main.properties["PreviewWindowSizeW"] = bounds.Width.ToString(ElravioMain.appCulture);
 
         }
 
@@ -781,6 +788,7 @@ namespace IxriZa
             {
                 this.components.Dispose();
             }
+            if (disposing && (this.grafx != null)) this.grafx.Dispose();
             base.Dispose(disposing);
         }
 

@@ -66,6 +66,13 @@ namespace IxriZa.Tests
             Assert.True(engine.PreviewClose());
             Assert.Null(engine.PreviewWindow);
             Assert.True(window.IsDisposed);
+
+            // A queue with no jobs previews no pages, and its window can still be resized.
+            engine.SetCurrentQueue(7);
+            Assert.True(engine.PreviewCheck(7, "Payables", PrintTests.Layout, "", false, ""));
+            Assert.Equal("0 Pages", Field<ToolStripLabel>(engine.PreviewWindow, "lblPages").Text);
+            engine.PreviewWindow.Size = new Size(640, 480);
+            Assert.True(engine.PreviewClose());
         }
 
         [Fact]
