@@ -259,18 +259,28 @@ namespace IxriZa.Tests
             Assert.Equal("Check stub file is not valid: ", ElravioMain.LastErrorMessage);
         }
 
+        /// <summary>
+        /// Prints check 1 to a PDF file through a stored layout of one check region holding the
+        /// given fields, and returns the file.
+        /// </summary>
+        private string PrintThroughLayout(string name, string fields)
+        {
+            string layout = Path.Combine(dir, name + ".stbx");
+            File.WriteAllText(layout, "<StubFile Name=\"" + name + ".stbx\" Product=\"Payables\" Height=\"11.00\" Width=\"8.50\">"
+                + "<Region Type=\"Check Region\" Name=\"Check\" Top=\"0\" Left=\"0\" Height=\"350\" Width=\"800\" MICRLine=\"0\">"
+                + fields + "</Region></StubFile>");
+            Host.SendCheck(engine, 1, 1, "Acme Supply Co", "1234.5", 0);
+            Assert.True(engine.PrintCheckToPDF(1, 1, "Payables", dir, name, Host.Attach(layout), "", ""));
+            Assert.True(engine.PrintQueue(1));
+            return Path.Combine(dir, name + ".pdf");
+        }
+
         [Fact]
         public void AWordWrappingFieldWrapsWithinItsBox()
         {
-            string layout = Path.Combine(dir, "memo.stbx");
-            File.WriteAllText(layout, "<StubFile Name=\"memo.stbx\" Product=\"Payables\" Height=\"11.00\" Width=\"8.50\">"
-                + "<Region Type=\"Check Region\" Name=\"Check\" Top=\"0\" Left=\"0\" Height=\"350\" Width=\"800\" MICRLine=\"0\">"
-                + "<Field Type=\"Single Text\" Name=\"General Information::Memo Word Wrapping\" Top=\"80\" Left=\"100\" Height=\"80\""
-                + " Width=\"200\" FontName=\"Arial\" FontSize=\"10\" Align=\"Left\" FontStyle=\"Regular\" /></Region></StubFile>");
-            Host.SendCheck(engine, 1, 1, "Acme Supply Co", "1234.5", 0);
-            Assert.True(engine.PrintCheckToPDF(1, 1, "Payables", dir, "memo", Host.Attach(layout), "", ""));
-            Assert.True(engine.PrintQueue(1));
-            string[] lines = Run("pdftotext", "-layout \"" + Path.Combine(dir, "memo.pdf") + "\" -")
+            string pdf = PrintThroughLayout("memo", "<Field Type=\"Single Text\" Name=\"General Information::Memo Word Wrapping\" Top=\"80\" Left=\"100\" Height=\"80\""
+                + " Width=\"200\" FontName=\"Arial\" FontSize=\"10\" Align=\"Left\" FontStyle=\"Regular\" />");
+            string[] lines = Run("pdftotext", "-layout \"" + pdf + "\" -")
                 .Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0 && l != "\f").ToArray();
             Assert.True(lines.Length > 1);
             Assert.StartsWith("Payment for the invoices", lines.First());
@@ -280,17 +290,10 @@ namespace IxriZa.Tests
         [Fact]
         public void PdfTextKeepsCombinedFontStylesAndFilledBoxesStayOpaque()
         {
-            string layout = Path.Combine(dir, "styles.stbx");
-            File.WriteAllText(layout, "<StubFile Name=\"styles.stbx\" Product=\"Payables\" Height=\"11.00\" Width=\"8.50\">"
-                + "<Region Type=\"Check Region\" Name=\"Check\" Top=\"0\" Left=\"0\" Height=\"350\" Width=\"800\" MICRLine=\"0\">"
-                + "<Field Type=\"Label\" Name=\"Plain\" Top=\"20\" Left=\"100\" Height=\"20\" Width=\"200\" FontName=\"Arial\" FontSize=\"10\" Align=\"Left\" FontStyle=\"Regular\" />"
+            string pdf = PrintThroughLayout("styles",
+                "<Field Type=\"Label\" Name=\"Plain\" Top=\"20\" Left=\"100\" Height=\"20\" Width=\"200\" FontName=\"Arial\" FontSize=\"10\" Align=\"Left\" FontStyle=\"Regular\" />"
                 + "<Field Type=\"Label\" Name=\"Boxed\" Top=\"100\" Left=\"100\" Height=\"100\" Width=\"300\" FontName=\"Arial\" FontSize=\"10\" Align=\"Left\" FontStyle=\"Regular\" WhiteOnBlack=\"1\" />"
-                + "<Field Type=\"Label\" Name=\"Styled\" Top=\"250\" Left=\"100\" Height=\"20\" Width=\"200\" FontName=\"Arial\" FontSize=\"10\" Align=\"Left\" FontStyle=\"Bold Italic\" />"
-                + "</Region></StubFile>");
-            Host.SendCheck(engine, 1, 1, "Acme Supply Co", "1234.5", 0);
-            Assert.True(engine.PrintCheckToPDF(1, 1, "Payables", dir, "styles", Host.Attach(layout), "", ""));
-            Assert.True(engine.PrintQueue(1));
-            string pdf = Path.Combine(dir, "styles.pdf");
+                + "<Field Type=\"Label\" Name=\"Styled\" Top=\"250\" Left=\"100\" Height=\"20\" Width=\"200\" FontName=\"Arial\" FontSize=\"10\" Align=\"Left\" FontStyle=\"Bold Italic\" />");
             Assert.Contains("BoldItalic", Run("pdffonts", "\"" + pdf + "\""));
             Run("pdftoppm", "-r 50 -png -singlefile \"" + pdf + "\" \"" + Path.Combine(dir, "styles") + "\"");
             using (var page = new Bitmap(Path.Combine(dir, "styles.png")))
