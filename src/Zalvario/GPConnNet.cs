@@ -75,15 +75,15 @@ namespace Zalvario
         internal GPConnNet()
         {
             int version = 0;
-            int vLM = 0;
-            int vCU = 0;
+            int version64 = 0;
+            int version32 = 0;
             string subRegistryKey = @"SOFTWARE\Microsoft\Business Solutions\Great Plains";
 
             RegistryKey localMachine64 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
             localMachine64 = localMachine64.OpenSubKey(subRegistryKey);
             if (localMachine64 != null)
             {
-                vLM = GetGPVersion(localMachine64);
+                version64 = GetGPVersion(localMachine64);
                 localMachine64.Dispose();
             }
 
@@ -91,11 +91,11 @@ namespace Zalvario
             localMachine32 = localMachine32.OpenSubKey(subRegistryKey);
             if (localMachine32 != null)
             {
-                vCU = GetGPVersion(localMachine32);
+                version32 = GetGPVersion(localMachine32);
                 localMachine32.Dispose();
             }
 
-            version = (vCU > vLM) ? vCU : vLM;
+            version = (version32 > version64) ? version32 : version64;
 
             if (version == 0)
                 gpConnType = null;
