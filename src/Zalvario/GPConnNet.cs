@@ -231,7 +231,7 @@ namespace Zalvario
             odbcConn = null;
             gpConnObject = null;
             currentGPConnObj = null;
-            bool siSwitch = false;
+            bool loggedIn = false;
             if (!string.IsNullOrEmpty(dbName))
             {
                 odbcConn = new OdbcConnection("DATABASE=" + dbName);
@@ -259,7 +259,7 @@ namespace Zalvario
                     int returnCode = (int)this.gpConnType.GetProperty("ReturnCode").GetValue(this.gpConnObject, null);
                     if ((returnCode & GPConnNet.successfulLogin) == GPConnNet.successfulLogin)
                     {
-                        siSwitch = true;
+                        loggedIn = true;
                         currentGPConnObj = new GPConnObj() { dbName = dbName, dsnName = dsnName, userName = userName, password = password };
                     }
                     else
@@ -275,7 +275,7 @@ namespace Zalvario
                     Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< " + error);
                 }
             }
-            return siSwitch;
+            return loggedIn;
         }
 
         /// <summary>
@@ -462,7 +462,7 @@ namespace Zalvario
         /// an RPC call.
         /// </summary>
         /// <param name="attachmentId">attachment id</param>
-        /// <param name="id">file name, used for tracing</param>
+        /// <param name="fileName">file name, used for tracing</param>
         /// <returns>0 == not found
         /// 1 == one found
         /// 2 == more than one found
@@ -470,12 +470,12 @@ namespace Zalvario
         /// </returns>
         [SuppressMessage("Microsoft.Security", "CA2100:Review SQL queries for security vulnerabilities")]
         [SuppressMessage("Microsoft.Design", "CA1031:DoNotCatchGeneralExceptionTypes")]
-        private int InternalFileInArchive(Guid attachmentId, string id)
+        private int InternalFileInArchive(Guid attachmentId, string fileName)
         {
             Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceInfo, string.Format(ElravioMain.appCulture, 
                                                                                 "InternalFileInArchive: {0}, {1}",
                                                                                 attachmentId, 
-                                                                                id));
+                                                                                fileName));
             int retVal = 0;
 
             OdbcCommand cmd = new OdbcCommand(string.Format(ElravioMain.appCulture,
@@ -597,8 +597,8 @@ namespace Zalvario
                 int fileLength = Convert.ToInt32(fileInfo.Length);
 
                 // Allocate byte array.
-                byte[] t = new byte[fileLength];
-                fs.Read(t, 0, fileLength);
+                byte[] fileBytes = new byte[fileLength];
+                fs.Read(fileBytes, 0, fileLength);
 
 
                 // Determine if it is a direct INSERT or a UPDATE statement
@@ -622,7 +622,7 @@ namespace Zalvario
 
                 using (OdbcCommand oCommand = new OdbcCommand(sqlCommand, odbcConn))
                 {
-                    oCommand.Parameters.AddWithValue("@image", t);
+                    oCommand.Parameters.AddWithValue("@image", fileBytes);
                     oCommand.Parameters.Add("@modifedDate", OdbcType.SmallDateTime).Value = modifiedDate.AddMilliseconds(-(double)modifiedDate.Millisecond);
                     oCommand.Parameters.AddWithValue("@fileID", fileId);
                     oCommand.Parameters.AddWithValue("@id", Convert.ToInt32(id, ElravioMain.appCulture));
@@ -1176,11 +1176,11 @@ namespace Zalvario
             stbfiletag.Attributes["Name"].Value = Path.GetFileNameWithoutExtension(strValue) + ".stbz";
             for (XmlNode currentXmlNode = stbfiletag.FirstChild; currentXmlNode != null; currentXmlNode = currentXmlNode.NextSibling)
             {
-                for (XmlNode attrib2 = currentXmlNode.FirstChild; attrib2 != null; attrib2 = attrib2.NextSibling)
+                for (XmlNode fieldNode = currentXmlNode.FirstChild; fieldNode != null; fieldNode = fieldNode.NextSibling)
                 {
-                    if (ElravioStub.GetAttr(attrib2.Attributes, "Type") == "Picture")
+                    if (ElravioStub.GetAttr(fieldNode.Attributes, "Type") == "Picture")
                     {
-                        string strName = ElravioStub.GetAttr(attrib2.Attributes, "FilePath");
+                        string strName = ElravioStub.GetAttr(fieldNode.Attributes, "FilePath");
                         // Don't fill up the dictionary with repeated images
                         Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceInfo, string.Format(ElravioMain.appCulture, "Static Picture Found: {0}", strName));
 
@@ -1237,7 +1237,7 @@ namespace Zalvario
                 {
                     XmlDocument xStb = new XmlDocument();
 
-                    string fileNextName = string.Empty;
+                    string imagesContent = string.Empty;
 
                     //  if stb convert stb to stbx first
                     if (Path.GetExtension(fileName) == ".stb")
@@ -1256,9 +1256,9 @@ namespace Zalvario
                         xStb.LoadXml(strContent);
                     }
 
-                    fileNextName = ConvertStbxToStbz(xStb, readStub);
-                    if (!String.IsNullOrEmpty(fileNextName))
-                        xStb.InnerXml = xStb.InnerXml + fileNextName;
+                    imagesContent = ConvertStbxToStbz(xStb, readStub);
+                    if (!String.IsNullOrEmpty(imagesContent))
+                        xStb.InnerXml = xStb.InnerXml + imagesContent;
 
                     // Replace byte data with new images data
                     stbByteData = ByteDataFromXMLString(xStb.OuterXml);
