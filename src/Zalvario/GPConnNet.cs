@@ -623,7 +623,7 @@ namespace Zalvario
                 using (OdbcCommand oCommand = new OdbcCommand(sqlCommand, odbcConn))
                 {
                     oCommand.Parameters.AddWithValue("@image", fileBytes);
-                    oCommand.Parameters.Add("@modifedDate", OdbcType.SmallDateTime).Value = modifiedDate.AddMilliseconds(-(double)modifiedDate.Millisecond);
+                    oCommand.Parameters.Add("@modifedDate", OdbcType.SmallDateTime).Value = modifiedDate.AddMilliseconds(-modifiedDate.Millisecond);
                     oCommand.Parameters.AddWithValue("@fileID", fileId);
                     oCommand.Parameters.AddWithValue("@id", Convert.ToInt32(id, ElravioMain.appCulture));
                     oCommand.Prepare();
@@ -1393,7 +1393,7 @@ namespace Zalvario
                 case "CANADIAN PAYROLL":
                     path += @"Canadian Payroll\";
                     printType = 3;
-                    descripition = descripition = type.ToUpper(ElravioMain.appCulture).Replace(" ", string.Empty);
+                    descripition = type.ToUpper(ElravioMain.appCulture).Replace(" ", string.Empty);
                     break;
                 default:
                     Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< Type received unknown: " +  type);
@@ -1511,7 +1511,7 @@ namespace Zalvario
                             if (dataReader.GetValues(fields) == 1)
                             {
                                 companyList.Add((string)fields[0]);
-                                Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceInfo, string.Format(ElravioMain.appCulture, "Company: {0}", (string)fields[0]));
+                                Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceInfo, string.Format(ElravioMain.appCulture, "Company: {0}", fields[0]));
                             }
                         }
                     }
