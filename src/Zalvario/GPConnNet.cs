@@ -183,8 +183,7 @@ namespace Zalvario
                 }
                 catch (Exception ex)
                 {
-                    string error = "LoadAssembly: " + ex.Message;
-                    Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< " + error);
+                    Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< LoadAssembly: " + ex.Message);
                 }
             }
             if (assm == null)
@@ -195,8 +194,7 @@ namespace Zalvario
                 }
                 catch (Exception ex)
                 {
-                    string error = "LoadAssembly: " + ex.Message;
-                    Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< " + error);
+                    Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< LoadAssembly: " + ex.Message);
                     return false;
                 }
             }
@@ -208,8 +206,7 @@ namespace Zalvario
             }
             catch (Exception ex)
             {
-                string error = "LoadAssembly: " + ex.Message;
-                Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< " + error);
+                Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< LoadAssembly: " + ex.Message);
                 return false;
             }
 
@@ -271,8 +268,7 @@ namespace Zalvario
                 catch (Exception ex)
                 {
                     gpConnObject = null;
-                    string error = "GetGPConnection: " + ex.Message;
-                    Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< " + error);
+                    Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< GetGPConnection: " + ex.Message);
                 }
             }
             return loggedIn;
@@ -378,8 +374,7 @@ namespace Zalvario
             }
             catch (Exception ex)
             {
-                string error = "SaveFile_coAttachmentItems: " + ex.Message;
-                Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< " + error);
+                Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< SaveFile_coAttachmentItems: " + ex.Message);
             }
             return retVal;
         }
@@ -444,8 +439,7 @@ namespace Zalvario
             }
             catch (Exception ex)
             {
-                string error = "GetFile_coAttachmentItems: " + ex.Message;
-                Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< " + error);
+                Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< GetFile_coAttachmentItems: " + ex.Message);
             }
             finally
             {
@@ -489,8 +483,7 @@ namespace Zalvario
             }
             catch (InvalidOperationException ex)
             {
-                string error = "FileInArchive: " + ex.Message;
-                Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< " + error);
+                Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< FileInArchive: " + ex.Message);
                 return -1;
             }
             finally
@@ -539,8 +532,7 @@ namespace Zalvario
                 }
                 catch (Exception ex)
                 {
-                    string error = "DeleteFile: " + ex.Message;
-                    Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< " + error);
+                    Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< DeleteFile: " + ex.Message);
                 }
             }
             return retVal;
@@ -640,8 +632,7 @@ namespace Zalvario
             }
             catch (Exception ex)
             {
-                string error = "SaveFile: " + ex.Message;
-                Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< " + error);
+                Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< SaveFile: " + ex.Message);
             }
             finally
             {
@@ -755,8 +746,7 @@ namespace Zalvario
                 }
                 catch (Exception ex)
                 {
-                    string error = "GetFile: " + ex.Message;
-                    Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< " + error);
+                    Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< GetFile: " + ex.Message);
                 }
                 finally
                 {
@@ -838,8 +828,7 @@ namespace Zalvario
             }
             catch (InvalidOperationException ex)
             {
-                string error = "FileInArchive: " + ex.Message;
-                Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< " + error);
+                Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< FileInArchive: " + ex.Message);
                 return -1;
             }
             finally
@@ -927,8 +916,7 @@ namespace Zalvario
                 {
                     if (myImage != null)
                         myImage.Dispose();
-                    string error = "FileImagePreview: " + ex.Message;
-                    Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< " + error);
+                    Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< FileImagePreview: " + ex.Message);
                 }
             }
         }
@@ -1060,8 +1048,7 @@ namespace Zalvario
                 }
                 catch (Exception ex)
                 {
-                    string error = "ChangeDB: " + ex.Message;
-                    Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< " + error);
+                    Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< ChangeDB: " + ex.Message);
                 }
             }
         }
@@ -1270,8 +1257,7 @@ namespace Zalvario
             }
             catch (Exception ex)
             {
-                string error = "ConvertStbxToStbz: " + ex.Message;
-                Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< " + error);
+                Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< ConvertStbxToStbz: " + ex.Message);
             }
             return false;
         }
@@ -1305,8 +1291,7 @@ namespace Zalvario
             }
             catch (Exception ex)
             {
-                string error = "FileSave: " + ex.Message;
-                Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< " + error);
+                Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< FileSave: " + ex.Message);
             }
             return Guid.Empty;
         }
@@ -1359,8 +1344,7 @@ namespace Zalvario
             }
             catch (Exception ex)
             {
-                string error = "FileSave: " + ex.Message;
-                Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< " + error);
+                Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< FileSave: " + ex.Message);
             }
             return false;
         }
@@ -1447,8 +1431,7 @@ namespace Zalvario
             }
             catch (Exception ex)
             {
-                string error = "SaveAttachmentToArchive: " + ex.Message;
-                Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< " + error);
+                Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< SaveAttachmentToArchive: " + ex.Message);
             }
             return false;
         }
@@ -1481,8 +1464,7 @@ namespace Zalvario
             }
             catch (Exception ex)
             {
-                string error = "FileRestore: " + ex.Message;
-                Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< " + error);
+                Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< FileRestore: " + ex.Message);
             }
             return false;
         }
@@ -1522,8 +1504,7 @@ namespace Zalvario
                 }
                 catch (Exception ex)
                 {
-                    string error = "IsFileArchived: " + ex.Message;
-                    Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< " + error);
+                    Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< IsFileArchived: " + ex.Message);
                 }
             }
 
@@ -1555,8 +1536,7 @@ namespace Zalvario
                                 }
                                 catch (Exception ex2)
                                 {
-                                    string error2 = "Problem executing command in DB: " + ex2.Message;
-                                    Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< " + error2);
+                                    Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< Problem executing command in DB: " + ex2.Message);
                                 }
                             }
                         }
@@ -1565,8 +1545,7 @@ namespace Zalvario
                 }
                 catch (Exception ex)
                 {
-                    string error = "IsFileArchived: " + ex.Message;
-                    Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< " + error);
+                    Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< IsFileArchived: " + ex.Message);
                 }
             }
             return false;
@@ -1618,8 +1597,7 @@ namespace Zalvario
                 }
                 catch (Exception ex)
                 {
-                    string error = "FileRetrieve: " + ex.Message;
-                    Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< " + error);
+                    Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< FileRetrieve: " + ex.Message);
                 }
             }
 
@@ -1681,8 +1659,7 @@ namespace Zalvario
             }
             catch (Exception ex)
             {
-                string error = "FileRetrieve: " + ex.Message;
-                Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< " + error);
+                Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< FileRetrieve: " + ex.Message);
             }
             finally
             {
@@ -1722,8 +1699,7 @@ namespace Zalvario
                 }
                 catch (Exception ex)
                 {
-                    string error = "FileDelete: " + ex.Message;
-                    Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< " + error);
+                    Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< FileDelete: " + ex.Message);
                 }
             }
             return retVal;
@@ -1749,8 +1725,7 @@ namespace Zalvario
                 }
                 catch (Exception ex)
                 {
-                    string error = "FileExists: " + ex.Message;
-                    Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< " + error);
+                    Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< FileExists: " + ex.Message);
                 }
             }
             return false;
@@ -1777,8 +1752,7 @@ namespace Zalvario
                 }
                 catch (Exception ex)
                 {
-                    string error = "FileExists: " + ex.Message;
-                    Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< " + error);
+                    Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< FileExists: " + ex.Message);
                 }
             }
             return false;
@@ -1878,8 +1852,7 @@ namespace Zalvario
             }
             catch (Exception ex)
             {
-                string msg = ex.Message;
-                Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, string.Format(ElravioMain.appCulture, ">>>ERROR<<< ReadImageOpenUsingAttachmentID ({0}): {1}", ex.GetType(), msg));
+                Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, string.Format(ElravioMain.appCulture, ">>>ERROR<<< ReadImageOpenUsingAttachmentID ({0}): {1}", ex.GetType(), ex.Message));
                 Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ex.StackTrace);
                 if (retImage != null)
                     retImage.Dispose();
@@ -1909,8 +1882,7 @@ namespace Zalvario
             }
             catch (Exception ex)
             {
-                string error = "XMLStringFromByteData: " + ex.Message;
-                Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< " + error);
+                Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< XMLStringFromByteData: " + ex.Message);
                 return string.Empty;
             }
         }
