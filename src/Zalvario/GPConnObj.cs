@@ -1,5 +1,5 @@
 /*
- * Groups five public string fields, each starting as an empty string rather than null.
+ * The login to the host's database: system and company database names, DSN, user and password.
  */
 namespace Zalvario
 {
