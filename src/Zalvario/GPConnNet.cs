@@ -776,7 +776,7 @@ namespace Zalvario
             /// Comments:
             /// This have to be inline SQL code since it deals with Binary Type.
             /// We don't have any method to convert this to a string to be send to
-            /// an RPC call. Currently GPConnect doesn't support BLOB type field.
+            /// an RPC call. Fix for BIT No. 9. Currently GPConnect doesn't support BLOB type field.
 
             Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceInfo, string.Format(ElravioMain.appCulture,
                                                                                 "GetFile: {0}, {1}, {2}, password****, {3}, {4}, {5}",
@@ -844,7 +844,7 @@ namespace Zalvario
             /// Comments:
             /// This have to be inline SQL code since it deals with Binary Type.
             /// We don't have any method to convert this to a string to be send to
-            /// an RPC call. Currently GPConnect doesn't support BLOB type field.
+            /// an RPC call. Fix for BIT No. 9. Currently GPConnect doesn't support BLOB type field.
             /// Setting PictureLink to Empty because no need to have a temp file.
             Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceInfo, string.Format(ElravioMain.appCulture,
                                                                                 "GetFile: {0}, {1}, {2}, password****, {3}, {4}, {5}, {6}, {7}, {8}, {9}, {10}",
@@ -926,7 +926,7 @@ namespace Zalvario
             /// Comments:
             /// This have to be inline SQL code since it deals with Binary Type.
             /// We don't have any method to convert this to a string to be send to
-            /// an RPC call. Currently GPConnect doesn't support BLOB type field.
+            /// an RPC call. Fix for BIT No. 9. Currently GPConnect doesn't support BLOB type field.
 
             Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceInfo, string.Format(ElravioMain.appCulture,
                                                                                 "FileInArchive: {0}, {1}, {2}, password****, {3}, {4}, {5}",
@@ -1303,7 +1303,7 @@ namespace Zalvario
             /// Comments:
             /// This have to be inline SQL code since it deals with Binary Type.
             /// We don't have any method to convert this to a string to be send to
-            /// an RPC call. Currently GPConnect doesn't support BLOB type field.
+            /// an RPC call. Fix for BIT No. 9. Currently GPConnect doesn't support BLOB type field.
 
             Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceInfo, string.Format(ElravioMain.appCulture,
                                                                                 "FileSave: {0}, {1}, {2}",
