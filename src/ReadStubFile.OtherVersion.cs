@@ -417,32 +417,32 @@ namespace IxriZa
 			AddAttr(xAttList, "Type", Type);
 			AddAttr(xAttList, "Name", Bits[1]);
 
-			int Top = ElravioMain.IntParse(Bits[3]);
-			int Left = -ElravioMain.IntParse(Bits[4]);
+			int Left = ElravioMain.IntParse(Bits[3]);
+			int Top = -ElravioMain.IntParse(Bits[4]);
 			int Right = ElravioMain.IntParse(Bits[5]);
 			int Bottom = -ElravioMain.IntParse(Bits[6]);
 
-			Bottom = Bottom - Left;
+			Bottom = Bottom - Top;
 
 			if(Bottom < 0)
 				Bottom = 0;
 				
 
-			Right = Right - Top;
+			Right = Right - Left;
 
 			if(Right < 0)
 				Right = 0;
 
-			Left = Left + 19;
-			Top = Top + 25;
+			Top = Top + 19;
+			Left = Left + 25;
 
 			if(Type == "Box")
 			{
 				Bottom++;
 				Right++;
 			}
-			AddAttr(xAttList, "Top", Left.ToString(ElravioMain.appCulture));
-			AddAttr(xAttList, "Left", Top.ToString(ElravioMain.appCulture));
+			AddAttr(xAttList, "Top", Top.ToString(ElravioMain.appCulture));
+			AddAttr(xAttList, "Left", Left.ToString(ElravioMain.appCulture));
 			AddAttr(xAttList, "Height", Bottom.ToString(ElravioMain.appCulture));
 			AddAttr(xAttList, "Width", Right.ToString(ElravioMain.appCulture));
 

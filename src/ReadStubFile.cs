@@ -570,38 +570,37 @@ namespace IxriZa
 			xAttList = xNode.Attributes;
 			AddAttr(xAttList, "Type", Type);
 			AddAttr(xAttList, "Name", Bits[1]);
-			// Fields 4 and 6 are negated, and the variable names do not match the attributes they
-			// end up in. Height = Bits[4] − Bits[6] and Width = Bits[5] − Bits[3], both floored at
-			// 0. Top = −Bits[4] + 19 and Left = Bits[3] + 25. Example: 10, −20, 110, −60 gives Top
-			// 39, Left 35, Height 40, Width 100.
-			int iTop = ElravioMain.IntParse(Bits[3]);
-			int iBottom = -ElravioMain.IntParse(Bits[4]);
+			// Fields 4 and 6 are negated. Height = Bits[4] − Bits[6] and Width = Bits[5] − Bits[3],
+			// both floored at 0. Top = −Bits[4] + 19 and Left = Bits[3] + 25. Example: 10, −20,
+			// 110, −60 gives Top 39, Left 35, Height 40, Width 100.
+			int iLeft = ElravioMain.IntParse(Bits[3]);
+			int iTop = -ElravioMain.IntParse(Bits[4]);
 			int iRight = ElravioMain.IntParse(Bits[5]);
-			int iLeft = -ElravioMain.IntParse(Bits[6]);
+			int iBottom = -ElravioMain.IntParse(Bits[6]);
 
 			// adjusts the placement of the XMLNode
-			iLeft -= iBottom;
-			if (iLeft < 0)
+			iBottom -= iTop;
+			if (iBottom < 0)
 			{
-				iLeft = 0;
+				iBottom = 0;
 			}
-			iRight -= iTop;
+			iRight -= iLeft;
 			if (iRight < 0)
 			{
 				iRight = 0;
 			}
-			iBottom = iBottom + 19;
-			iTop = iTop + 25;
+			iTop = iTop + 19;
+			iLeft = iLeft + 25;
 			// Boxes get one extra unit in each size, so the example above as a Box would be 40+1
 			// high and 100+1 wide.
 			if (Type == "Box")
 			{
-				iLeft++;
+				iBottom++;
 				iRight++;
 			}
-			AddAttr(xAttList, "Top", iBottom.ToString(ElravioMain.appCulture));
-			AddAttr(xAttList, "Left", iTop.ToString(ElravioMain.appCulture));
-			AddAttr(xAttList, "Height", iLeft.ToString(ElravioMain.appCulture));
+			AddAttr(xAttList, "Top", iTop.ToString(ElravioMain.appCulture));
+			AddAttr(xAttList, "Left", iLeft.ToString(ElravioMain.appCulture));
+			AddAttr(xAttList, "Height", iBottom.ToString(ElravioMain.appCulture));
 			AddAttr(xAttList, "Width", iRight.ToString(ElravioMain.appCulture));
 			AddAttr(xAttList, "LockFlag", Bits[7]);
 			AddAttr(xAttList, "OutlineFlag", Bits[8]);
