@@ -645,7 +645,7 @@ namespace IxriZa
 			AddAttr(xAttList, "FontStyle", FontStyleString);
 		}
 
-        public bool CheckBits(int iSize, string fileType)
+        public bool CheckBits(int iSize, string recordType)
         {
             if (Bits.GetUpperBound(0) == iSize)
                 return true;
@@ -653,7 +653,7 @@ namespace IxriZa
             {
                 Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< CheckBits: Record is not complete: " + FileLine);
                 errors.AppendLine(string.Format(ElravioMain.appCulture, "Error on line {0}: {1} parameter index {2} doesn't match expected.{3}Fileline: {4}",
-                    lineNumber, fileType, Bits.Length, Environment.NewLine, FileLine));
+                    lineNumber, recordType, Bits.Length, Environment.NewLine, FileLine));
                 if (bNoBadRecs)
                 {
                     ElravioMain.LastErrorMessage = "This file contains some invalid records. Some fields were skipped";

@@ -23,13 +23,13 @@ namespace IxriZa
 {
 	class ReadStubFile
 	{
-		#region Public Variables @
+		#region Public Variables
 		/// <summary>
 		/// Gets and Sets values for the Stub Objects created from the parsed Stub Template File
 		/// </summary>
 		public XmlDocument xStubFile;
 		#endregion
-		#region Private Variables @
+		#region Private Variables
 		/// <summary>
 		/// Root StubFile element for text reads. OpenFile and OpenStbFile create it before
 		/// ReadOldFile runs, because ReadOldFile adds Version, Width and the other header
@@ -86,7 +86,7 @@ namespace IxriZa
        
         #endregion
 
-		#region Public Functions @
+		#region Public Functions
 		/// <summary>
 		/// Opens the Stub file and calls the function to parse the Stub template 
 		/// to create Stub Objects to display in the Preview and Stub Edit screen of the Print Editor.
@@ -212,7 +212,6 @@ namespace IxriZa
                 Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceInfo, "Reading XML");
                 var xRootLocal = xStubFile.DocumentElement;
                 Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceVerbose, xRootLocal.OuterXml);
-                var xChild = xRootLocal.FirstChild;
                 var sStrBackground = string.Empty;
 
                 // The background data is the node after the root element. XML allows only
@@ -308,7 +307,7 @@ namespace IxriZa
 
 		#endregion
 
-		#region Read Subs @
+		#region Read Subs
 		/// <summary>
 		/// Reads the Stub Template File
 		/// </summary>
@@ -532,7 +531,7 @@ namespace IxriZa
             return false;
         }
 		#endregion
-		#region Parse Subs @
+		#region Parse Subs
 		/// <summary>
 		/// Parses the lines read from the Stub Template File based on the delimiter ÿ
 		/// </summary>
@@ -838,7 +837,7 @@ namespace IxriZa
 		/// <summary>
 		/// Checks if Bits is equal to the number of parameters for Stub Regions and Fields
 		/// </summary>
-		public bool CheckBits(int iSize, string fileType)
+		public bool CheckBits(int iSize, string recordType)
 		{
 			// GetUpperBound(0) is Length − 1, so iSize is the highest index expected.
 			// CheckBits(13) therefore requires exactly 14 fields.
@@ -846,7 +845,7 @@ namespace IxriZa
 			{
 				Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceError, ">>>ERROR<<< CheckBits: Record is not complete: " + FileLine);
 				errors.AppendLine(string.Format(ElravioMain.appCulture, "Error on line {0}: {1} parameter index {2} doesn't match expected.{3}Fileline: {4}", 
-                    lineNumber, fileType, Bits.Length, System.Environment.NewLine, FileLine));
+                    lineNumber, recordType, Bits.Length, System.Environment.NewLine, FileLine));
 				if (bNoBadRecs)
 				{
 					ElravioMain.LastErrorMessage = "This file contains some invalid records. Some fields were skipped";
@@ -860,7 +859,7 @@ namespace IxriZa
 		}
 		#endregion
 
-		#region Parse Regions @
+		#region Parse Regions
 		/// <summary>
 		/// Creates a "Region" node and calls the ParseBase Sub to append to its node
 		/// </summary>
@@ -898,7 +897,7 @@ namespace IxriZa
 		}
 		#endregion
 
-		#region Parse Fields @
+		#region Parse Fields
 		/// <summary>
 		/// Creates a "Field" node, appends to its appropriate Region node, and calls the ParseBase and ParseText Sub.
 		/// </summary>
@@ -1211,9 +1210,9 @@ namespace IxriZa
 		private static string[] AddtoStringArrayCfg1(string[] copyArray, int currentArraySize, int newArraySize)
         {
             string[] returnArray = new string[newArraySize];
-            System.Array.Copy((System.Array)copyArray, (System.Array)returnArray, 9);
+            Array.Copy(copyArray, returnArray, 9);
             returnArray[9] = "0";
-            System.Array.Copy((System.Array)copyArray, 9, (System.Array)returnArray, 10, currentArraySize - 9);
+            Array.Copy(copyArray, 9, returnArray, 10, currentArraySize - 9);
             for (int index = currentArraySize + 1; index <= newArraySize - 1; ++index)
                 returnArray[index] = "0";
             return returnArray;
@@ -1226,7 +1225,7 @@ namespace IxriZa
 		private static string[] AddtoStringArrayCfg2(string[] copyArray, int currentArraySize, int newArraySize)
 		{
 			string[] returnArray = new string[newArraySize];
-			System.Array.Copy((System.Array)copyArray, (System.Array)returnArray, currentArraySize);
+			Array.Copy(copyArray, returnArray, currentArraySize);
 			for (int index = currentArraySize; index <= newArraySize - 1; ++index)
 			{
 				returnArray[index] = "0";
