@@ -216,10 +216,10 @@ namespace IxriZa {
                     AddAttr(xFile, newxAttList, "MICRLine", ElravioStub.GetAttr(oldxAttList, "MICRLine"));
                     goto case "MICR Line";
                 case "Label":
-                    Attr2(xFile, newxAttList, node);
+                    AddTextAttributes(xFile, newxAttList, node);
                     break;
                 case "Overflow":
-                    Attr2(xFile, newxAttList, node);
+                    AddTextAttributes(xFile, newxAttList, node);
                     AddAttr(xFile, newxAttList, "Overflow", ElravioStub.GetAttr(oldxAttList, "Overflow"));
                     break;
                 case "Box":
@@ -247,10 +247,10 @@ namespace IxriZa {
                         AddAttr(xFile, newxAttList, "AspectRatio", temp);
                     break;
                 case "Single Text":
-                    Attr2(xFile, newxAttList, node);
+                    AddTextAttributes(xFile, newxAttList, node);
                     break;
                 case "Single Currency":
-                    Attr2(xFile, newxAttList, node);
+                    AddTextAttributes(xFile, newxAttList, node);
                     temp = ElravioStub.GetAttr(oldxAttList, "NoCurrency");
                      if (!string.IsNullOrEmpty(temp) && temp == "1")
                         AddAttr(xFile, newxAttList, "NoCurrency", "1");
@@ -259,17 +259,17 @@ namespace IxriZa {
                         AddAttr(xFile, newxAttList, "HideWhenEmpty", "1");
                     break;
                 case "Single Date":
-                    Attr2(xFile, newxAttList, node);
+                    AddTextAttributes(xFile, newxAttList, node);
                     AddAttr(xFile, newxAttList, "DateFormat", ElravioStub.GetAttr(oldxAttList, "DateFormat"));
                     break;
                 case "Multi Text":
-                    Attr2(xFile, newxAttList, node);
+                    AddTextAttributes(xFile, newxAttList, node);
                     break;
                 case "Multi Text Reverse":
-                    Attr2(xFile, newxAttList, node);
+                    AddTextAttributes(xFile, newxAttList, node);
                     break;
                 case "Multi Numeric":
-                    Attr2(xFile, newxAttList, node);
+                    AddTextAttributes(xFile, newxAttList, node);
                     temp = ElravioStub.GetAttr(oldxAttList, "Total");
                     if (!string.IsNullOrEmpty(temp) && temp == "1")
                         AddAttr(xFile, newxAttList, "Total", "1");
@@ -278,7 +278,7 @@ namespace IxriZa {
                         AddAttr(xFile, newxAttList, "HideWhenEmpty", "1");
                     break;
                 case "Multi Currency":
-                    Attr2(xFile, newxAttList, node);
+                    AddTextAttributes(xFile, newxAttList, node);
                     temp = ElravioStub.GetAttr(oldxAttList, "Total");
                     if (!string.IsNullOrEmpty(temp) && temp == "1")
                         AddAttr(xFile, newxAttList, "Total", "1");
@@ -290,7 +290,7 @@ namespace IxriZa {
                         AddAttr(xFile, newxAttList, "HideWhenEmpty", "1");
                     break;
                 case "Multi Date":
-                    Attr2(xFile, newxAttList, node);
+                    AddTextAttributes(xFile, newxAttList, node);
                     AddAttr(xFile, newxAttList, "DateFormat", ElravioStub.GetAttr(oldxAttList, "DateFormat"));
                     break;
             }
@@ -309,7 +309,7 @@ namespace IxriZa {
             return newLineStyle;
         }
 
-        private static void Attr2(XmlDocument xFile, XmlAttributeCollection xAttList, XmlNode node) {
+        private static void AddTextAttributes(XmlDocument xFile, XmlAttributeCollection xAttList, XmlNode node) {
             XmlAttributeCollection rAttList = node.Attributes;
             string flag = ElravioStub.GetAttr(rAttList, "WhiteOnBlack");
             if (!string.IsNullOrEmpty(flag) && flag == "1") {

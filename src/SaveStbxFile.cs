@@ -63,11 +63,11 @@ namespace IxriZa
             string y;
             string height;
             string width;
-            string miclineflag;
+            string micrLineFlag;
             string micrXOffset;
             string micrYOffset;
-            double Width;
-            double Height;
+            double pageWidth;
+            double pageHeight;
 
             // This XmlDocument is open
             XmlNode nodeOldParent = xDoc.DocumentElement;
@@ -85,13 +85,13 @@ namespace IxriZa
             xmlAttList = nodeOldParent.Attributes;
 
             string hProduct = ElravioStub.GetAttr(xmlAttList, "Product");
-            string sHeight = ElravioStub.GetAttr(xmlAttList, "Height");      // top, in inches
-            string sWidth = ElravioStub.GetAttr(xmlAttList, "Width");       // left, in inches
+            string sHeight = ElravioStub.GetAttr(xmlAttList, "Height");      // in inches
+            string sWidth = ElravioStub.GetAttr(xmlAttList, "Width");       // in inches
             // Width and Height are parsed with DoubleParse, with 8.5 and 11.0 passed as its second
             // argument, and are then written back formatted rather than copied as the raw source
             // strings.
-            Width = ElravioMain.DoubleParse(sWidth, 8.5);
-            Height = ElravioMain.DoubleParse(sHeight, 11.0);
+            pageWidth = ElravioMain.DoubleParse(sWidth, 8.5);
+            pageHeight = ElravioMain.DoubleParse(sHeight, 11.0);
 
             // set new header values
             nodeNewParent = sDoc.DocumentElement;
@@ -107,8 +107,8 @@ namespace IxriZa
             AddAttr(sDoc, xmlAttList, "Product", hProduct);
             // N2 always writes two decimals using appCulture's separators, so 8.5 becomes "8.50",
             // and in a culture with comma grouping 1234.5 becomes "1,234.50".
-            AddAttr(sDoc, xmlAttList, "Height", Height.ToString("N2", ElravioMain.appCulture));
-            AddAttr(sDoc, xmlAttList, "Width", Width.ToString("N2", ElravioMain.appCulture));
+            AddAttr(sDoc, xmlAttList, "Height", pageHeight.ToString("N2", ElravioMain.appCulture));
+            AddAttr(sDoc, xmlAttList, "Width", pageWidth.ToString("N2", ElravioMain.appCulture));
 
             // now go thru each node of the old stub file
             XmlNode curNode;
@@ -130,7 +130,7 @@ namespace IxriZa
                 y = "0";
                 micrYOffset = "0";
                 micrXOffset = "0";
-                miclineflag = "0";
+                micrLineFlag = "0";
                 bool micrReadIn = false;
 
                 // if this is a check, then the micr line node must be next to it
@@ -146,7 +146,7 @@ namespace IxriZa
                         if (ElravioStub.GetAttr(cnode.Attributes, "Type") == "MICR Line")
                         {
                             // Micr line found
-                            miclineflag = "1";
+                            micrLineFlag = "1";
                             micrYOffset = ElravioStub.GetAttr(cnode.Attributes, "YOffset");
                             micrXOffset = ElravioStub.GetAttr(cnode.Attributes, "XOffset");
                             y = ElravioStub.GetAttr(curNode.Attributes, "Top");
@@ -160,7 +160,7 @@ namespace IxriZa
                     }
 
                     // add attributes to check node
-                    AddAttr(xDoc, curNode.Attributes, "MICRLine", miclineflag);
+                    AddAttr(xDoc, curNode.Attributes, "MICRLine", micrLineFlag);
                     AddAttr(xDoc, curNode.Attributes, "XOffset", micrXOffset);
                     AddAttr(xDoc, curNode.Attributes, "YOffset", micrYOffset);
                 }
@@ -280,7 +280,7 @@ namespace IxriZa
         /// <param name="nodename">The new node name</param>
         /// <returns>returns a new XML Node</returns>
         /// <seealso cref="AddAttr">calls Add Attr For some nodes</seealso>
-        /// <seealso cref="Attr2">calls Attr2 For some nodes</seealso>
+        /// <seealso cref="AddTextAttributes">calls AddTextAttributes For some nodes</seealso>
         private static XmlNode SaveNode(XmlDocument xFile, XmlNode node, string nodename)
         {
             // Returns null only when node is null. Otherwise it always returns a new element in
@@ -375,13 +375,13 @@ namespace IxriZa
                     break;
 
                 case "Label":
-                    Attr2(xFile, newAttList, node);
+                    AddTextAttributes(xFile, newAttList, node);
                     break;
 
                 // Overflow shares the text attributes and also carries its Overflow value. It is
                 // not in the outline list above, so it never gets Outline.
                 case "Overflow":
-                    Attr2(xFile, newAttList, node);
+                    AddTextAttributes(xFile, newAttList, node);
                     AddAttr(xFile, newAttList, "Overflow", ElravioStub.GetAttr(xmlAttList, "Overflow"));
                     break;
 
@@ -419,13 +419,13 @@ namespace IxriZa
                     break;
 
                 case "Single Text":
-                    Attr2(xFile, newAttList, node);
+                    AddTextAttributes(xFile, newAttList, node);
                     break;
 
                 // NoCurrency, HideWhenEmpty and Total are written only as "1", so a missing or "0"
                 // source value produces no attribute at all.
                 case "Single Currency":
-                    Attr2(xFile, newAttList, node);
+                    AddTextAttributes(xFile, newAttList, node);
                     str = ElravioStub.GetAttr(xmlAttList, "NoCurrency");
                     if (!String.IsNullOrEmpty(str) && str == "1")
                         AddAttr(xFile, newAttList, "NoCurrency", "1");
@@ -436,20 +436,20 @@ namespace IxriZa
 
                 // Date fields always get DateFormat, copied unchanged.
                 case "Single Date":
-                    Attr2(xFile, newAttList, node);
+                    AddTextAttributes(xFile, newAttList, node);
                     AddAttr(xFile, newAttList, "DateFormat", ElravioStub.GetAttr(xmlAttList, "DateFormat"));
                     break;
 
                 case "Multi Text":
-                    Attr2(xFile, newAttList, node);
+                    AddTextAttributes(xFile, newAttList, node);
                     break;
 
                 case "Multi Text Reverse":
-                    Attr2(xFile, newAttList, node);
+                    AddTextAttributes(xFile, newAttList, node);
                     break;
 
                 case "Multi Numeric":
-                    Attr2(xFile, newAttList, node);
+                    AddTextAttributes(xFile, newAttList, node);
                     str = ElravioStub.GetAttr(xmlAttList, "Total");
                     if (!String.IsNullOrEmpty(str) && str == "1")
                         AddAttr(xFile, newAttList, "Total", "1");
@@ -459,7 +459,7 @@ namespace IxriZa
                     break;
 
                 case "Multi Currency":
-                    Attr2(xFile, newAttList, node);
+                    AddTextAttributes(xFile, newAttList, node);
                     str = ElravioStub.GetAttr(xmlAttList, "Total");
                     if (!String.IsNullOrEmpty(str) && str == "1")
                         AddAttr(xFile, newAttList, "Total", "1");
@@ -472,7 +472,7 @@ namespace IxriZa
                     break;
 
                 case "Multi Date":
-                    Attr2(xFile, newAttList, node);
+                    AddTextAttributes(xFile, newAttList, node);
                     AddAttr(xFile, newAttList, "DateFormat", ElravioStub.GetAttr(xmlAttList, "DateFormat"));
                     break;
             }
@@ -516,13 +516,13 @@ namespace IxriZa
         }
 
         /// <summary>
-        /// Attr2 - Add attributes that are common between several different node types
+        /// AddTextAttributes - Add attributes that are common between several different node types
         /// </summary>
         /// <param name="xFile">The xml file node is being added to</param>
         /// <param name="xAttList">The attribute collection to add to</param>
         /// <param name="node">The node which contains the attributes</param>
         /// <seealso cref="AddAttr">calls Add Attr </seealso>
-        private static void Attr2(XmlDocument xFile, XmlAttributeCollection xAttList, XmlNode node)
+        private static void AddTextAttributes(XmlDocument xFile, XmlAttributeCollection xAttList, XmlNode node)
         {
             // Adds the font and colour attributes shared by text fields. FontColor is derived from
             // WhiteOnBlack: "1" yields WhiteOnBlack="1" plus FontColor="White", and any other
