@@ -192,11 +192,11 @@ namespace IxriZa {
 
     private void ShowStubFile() {
       // Every child element of the root becomes a region, in document order.
-      XmlNode xReg = xStb.DocumentElement;
-      for (XmlNode xFld = xReg.FirstChild; xFld != null; xFld = xFld.NextSibling) {
+      XmlNode xRoot = xStb.DocumentElement;
+      for (XmlNode xReg = xRoot.FirstChild; xReg != null; xReg = xReg.NextSibling) {
         // A comment or other non-element node has no attributes and is no region.
-        if (xFld.NodeType != XmlNodeType.Element) continue;
-        stbfile.Regions.Add(ShowRegion(xFld));
+        if (xReg.NodeType != XmlNodeType.Element) continue;
+        stbfile.Regions.Add(ShowRegion(xReg));
 
       }
       //
@@ -204,12 +204,12 @@ namespace IxriZa {
       // 
       stbfile.OverflowSize = 999999;
       for (Int32 i = 0; i < stbfile.Regions.Count; i++) {
-        StubRegion v = stbfile.Regions[i];
-        if (v.MaxFontHeight > 0) {
+        StubRegion region = stbfile.Regions[i];
+        if (region.MaxFontHeight > 0) {
           // Rows that fit in the region's shortest table field at its tallest table font,
           // truncated; a MinFieldHeight of 120 with a MaxFontHeight of 15.3 gives 7.84, so 7, and
           // the smallest result over all regions wins.
-          Int32 sz = (Int32)(v.MinFieldHeight / v.MaxFontHeight);
+          Int32 sz = (Int32)(region.MinFieldHeight / region.MaxFontHeight);
           if (sz < stbfile.OverflowSize) stbfile.OverflowSize = sz;
         }
 
@@ -366,8 +366,7 @@ namespace IxriZa {
       String sLineStyle = ElravioStub.GetAttr(xAtt, "LineStyle");
       xLin.LineStyle = ElravioStub.GetLineStyle(sLineStyle);
 
-      ShowPoint(xNode, xLin
-            );
+      ShowPoint(xNode, xLin);
     }
 
     /// <summary>
@@ -940,7 +939,6 @@ namespace IxriZa {
       if (File.Exists (fileName))
       {
         Process proc = new Process();
-        proc = new Process();
         // Double quotes are stripped so the printer name cannot close its quoted argument early.
         string safePrinterName = (printerName ?? string.Empty).Replace("\"", string.Empty);
         proc.StartInfo.FileName = PdfPrintFullPath;
