@@ -124,8 +124,8 @@ namespace IxriZa
                 // Add the Root node
                 xRoot = xStubFile.CreateNode(XmlNodeType.Element, "StubFile", "");
                 xStubFile.AppendChild(xRoot);
-                XmlAttributeCollection xAttList = xRoot.Attributes;
-                AddAttr(xAttList, "Name", FileName);
+                XmlAttributeCollection xRootAttList = xRoot.Attributes;
+                AddAttr(xRootAttList, "Name", FileName);
                 bOpenResult = ReadOldFile(FileName);
                 if (!bOpenResult)
                 {
@@ -162,8 +162,8 @@ namespace IxriZa
             // Add the Root node
             xRoot = xStubFile.CreateNode(XmlNodeType.Element, "StubFile", "");
             xStubFile.AppendChild(xRoot);
-            XmlAttributeCollection xAttList = xRoot.Attributes;
-            AddAttr(xAttList, "Name", FileName);
+            XmlAttributeCollection xRootAttList = xRoot.Attributes;
+            AddAttr(xRootAttList, "Name", FileName);
             return ReadOldFile(readBytes, FileName);
         }
 
@@ -391,7 +391,7 @@ namespace IxriZa
             // nor errors is reset.
             lineNumber = 0;
             FileIndex = 0;
-            XmlAttributeCollection xAttList = xRoot.Attributes;
+            XmlAttributeCollection xRootAttList = xRoot.Attributes;
             FileArray = readBytes;
             // The first line is the version. Unless it begins with "Configurables", the method
             // returns false after adding only the Version attribute, and LastErrorMessage is not
@@ -400,7 +400,7 @@ namespace IxriZa
             if (ElravioMain.TraceLevelSwitch.TraceVerbose) Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceVerbose, FileLine);
             string sVersion = FileLine;
             // Add a version branch
-            AddAttr(xAttList, "Version", sVersion);
+            AddAttr(xRootAttList, "Version", sVersion);
             if (sVersion.Length >= 13 && sVersion.Substring(0, 13) == "Configurables")
             {
                 // read width height
@@ -416,16 +416,16 @@ namespace IxriZa
                 // Description. For example, "600ÿ250" is padded to ["600","250","0","0"], so
                 // Category and Description become "0".
                 ParseLine(FileLine);
-                AddAttr(xAttList, "Width", Bits[0]);
-                AddAttr(xAttList, "Height", Bits[1]);
+                AddAttr(xRootAttList, "Width", Bits[0]);
+                AddAttr(xRootAttList, "Height", Bits[1]);
                 if (Bits.Length == 2)
                 {
                     Bits = AddtoStringArrayCfg2(Bits, 2, 4);
                 }
 
                 // read category description
-                AddAttr(xAttList, "Category", Bits[2]);
-                AddAttr(xAttList, "Description", Bits[3]);
+                AddAttr(xRootAttList, "Category", Bits[2]);
+                AddAttr(xRootAttList, "Description", Bits[3]);
                 // Only the exact version "Configurables5" has a third header line, which holds
                 // Product. Every other version gets an empty Product.
                 if (sVersion == "Configurables5")
@@ -438,11 +438,11 @@ namespace IxriZa
                         return false;
                     }
                     if (ElravioMain.TraceLevelSwitch.TraceVerbose) Trace.WriteLineIf(ElravioMain.TraceLevelSwitch.TraceVerbose, FileLine);
-                    AddAttr(xAttList, "Product", FileLine);
+                    AddAttr(xRootAttList, "Product", FileLine);
                 }
                 else
                 {
-                    AddAttr(xAttList, "Product", "");
+                    AddAttr(xRootAttList, "Product", "");
                 }
                 // Every remaining line is a record whose first field is a type code, compared as a
                 // trimmed string. So " 8" matches "8", but "08" does not.
