@@ -354,11 +354,11 @@ namespace IxriZa
 		{
 			try
 			{
-                using (FileStream strdIn = new FileStream(FileName, FileMode.Open, FileAccess.Read))
+                using (FileStream fileStream = new FileStream(FileName, FileMode.Open, FileAccess.Read))
                 {
                     // The whole file is read into one buffer whose size is the file length cast to
                     // int.
-                    int iLen = (int)strdIn.Length;
+                    int iLen = (int)fileStream.Length;
                     // Empty files are rejected here, so the byte parser always sees at least one
                     // line.
                     if (iLen < 1)
@@ -369,7 +369,7 @@ namespace IxriZa
                         return false;
                     }
                     byte[] readBytes = new byte[iLen];
-                    strdIn.Read(readBytes, 0, iLen);
+                    fileStream.Read(readBytes, 0, iLen);
                     return ReadOldFile(readBytes, FileName);
                 }
             }
