@@ -49,15 +49,15 @@ namespace IxriZa
                 {
 
                     case "PRINTX":
-                        float f1 = FloatParse(value, 0f);
+                        float offsetX = FloatParse(value, 0f);
                         // Example: "-5" gives AdjustX = 27 + (-5) = 22. A value of 0 gives 27,
                         // with 0 passed as the parse fallback.
-                        AdjustX = 27 + f1;
+                        AdjustX = 27 + offsetX;
                         break;
                     case "PRINTY":
-                        float f2 = FloatParse(value, 0f);
+                        float offsetY = FloatParse(value, 0f);
                         // Same scheme as PRINTX but with base 19, so "3" gives AdjustY = 22.
-                        AdjustY = 19 + f2;
+                        AdjustY = 19 + offsetY;
                         break;
 
                     case "MICRX":
