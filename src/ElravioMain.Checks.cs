@@ -102,8 +102,7 @@ namespace IxriZa
                 };
                 ActiveQueue = AddQueue(queue);
 
-                bool prepareCheckPassed = PrepareCheck();
-                if (!prepareCheckPassed)
+                if (!PrepareCheck())
                 {
                     return false;
                 }
@@ -186,12 +185,7 @@ namespace IxriZa
 
         private CheckObj GetCheck(Int32 queue, Int32 checkId)
         {
-            CheckObj check;
-            PrintQueue currentQueue = GetQueue(queue);
-            check = currentQueue.Checks.Find(x => x.CheckId == checkId);
-
-            if (check != null) return check;
-            return null;
+            return GetQueue(queue).Checks.Find(x => x.CheckId == checkId);
         }
 
         public List<Int32> GetCheckIds(Int32 queue)

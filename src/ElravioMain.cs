@@ -416,9 +416,8 @@ namespace IxriZa
                 }
                 catch (Exception ex)
                 {
-                    string exceptionMessage = ex.Message;
                     Trace.WriteLineIf(TraceLevelSwitch.TraceError, string.Format(
-                        appCulture, ">>>ERROR<<< RetrievingBins ({0}): {1}", ex.GetType(), exceptionMessage));
+                        appCulture, ">>>ERROR<<< RetrievingBins ({0}): {1}", ex.GetType(), ex.Message));
                     Trace.WriteLineIf(TraceLevelSwitch.TraceError, ex.StackTrace);
                     // A failed query returns before anything is added to printerBins, so the next
                     // call for that printer queries the driver again.
@@ -569,8 +568,7 @@ namespace IxriZa
         /// </summary>
         public void SetCurrentQueue(int queue)
         {
-            PrintQueue localQueue = AddQueue(queue);
-            currentQueue = localQueue;
+            currentQueue = AddQueue(queue);
         }
 
         /// <summary>
@@ -828,9 +826,8 @@ namespace IxriZa
                 ActiveQueue = AddQueue(queue);
 
                 // Throws DynamicsException
-                bool b = PrepareCheck();
                 // A job that fails preparation is never added to the queue.
-                if (!b) return false;
+                if (!PrepareCheck()) return false;
 
                 ActiveQueue.PrintJobs.Add(ActiveJob);
 
@@ -934,8 +931,7 @@ namespace IxriZa
                 ActiveQueue = AddQueue(queue);
 
                 // Throws DynamicsException
-                bool b = PrepareCheck();
-                if (!b) return false;
+                if (!PrepareCheck()) return false;
 
                 ActiveQueue.PrintJobs.Add(ActiveJob);
 
@@ -1021,8 +1017,7 @@ namespace IxriZa
                     ActiveQueue = AddQueue(queue);
 
                     // Throws DynamicsException
-                    bool b = PrepareCheck();
-                    if (!b) return false;
+                    if (!PrepareCheck()) return false;
 
                     // The one PrintJob instance is added once per copy, so 3 copies give three
                     // list entries that refer to the same object and share its state.
