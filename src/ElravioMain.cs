@@ -529,16 +529,16 @@ namespace IxriZa
         /// </summary>
         private PrintQueue GetQueue(int queue)
         {
-            PrintQueue ActiveQueue;
+            PrintQueue printQueue;
             for (int i = 0; i < QueueList.Count; i++)
             {
-                ActiveQueue = QueueList[i];
-                if (ActiveQueue.QueueId == queue)
+                printQueue = QueueList[i];
+                if (printQueue.QueueId == queue)
                 {
                     // Index is correct only until QueueList changes, so it must be read right
                     // after this lookup.
-                    ActiveQueue.Index = i;
-                    return ActiveQueue;
+                    printQueue.Index = i;
+                    return printQueue;
                 }
             }
 
@@ -550,16 +550,16 @@ namespace IxriZa
         /// </summary>
         internal PrintQueue AddQueue(int queue)
         {
-            PrintQueue ActiveQueue = GetQueue(queue);
-            if (ActiveQueue == null)  // does not exist, we need to create one
+            PrintQueue printQueue = GetQueue(queue);
+            if (printQueue == null)  // does not exist, we need to create one
             {
-                ActiveQueue = new PrintQueue();
-                ActiveQueue.QueueId = queue;
-                QueueList.Add(ActiveQueue);
+                printQueue = new PrintQueue();
+                printQueue.QueueId = queue;
+                QueueList.Add(printQueue);
                 Trace.WriteLineIf(TraceLevelSwitch.TraceVerbose, "Create queue: " + queue.ToString());
             }
 
-            return ActiveQueue;
+            return printQueue;
         }
 
         /// <summary>
@@ -585,17 +585,17 @@ namespace IxriZa
                 // Any open preview is closed first, since it may show content from the queue being
                 // cleared.
                 if (PreviewWindow != null) PreviewWindow.Close();
-                PrintQueue ActiveQueue = GetQueue(queue);
-                if (ActiveQueue != null)  // Exists
+                PrintQueue printQueue = GetQueue(queue);
+                if (printQueue != null)  // Exists
                 {
-                    ActiveQueue.Checks.Clear();
-                    ActiveQueue.PrintJobs.Clear();
-                    ActiveQueue.ClearImages();
-                    ActiveQueue.stubFiles.Clear();
-                    ActiveQueue.extFiles.Clear();
-                    ActiveQueue.dynPictureFieldsOnStub.Clear();
+                    printQueue.Checks.Clear();
+                    printQueue.PrintJobs.Clear();
+                    printQueue.ClearImages();
+                    printQueue.stubFiles.Clear();
+                    printQueue.extFiles.Clear();
+                    printQueue.dynPictureFieldsOnStub.Clear();
                     // Removing the whole length empties the check-data builder in place.
-                    ActiveQueue.checkData.Remove(0, ActiveQueue.checkData.Length);
+                    printQueue.checkData.Remove(0, printQueue.checkData.Length);
 
                     // The zoom is shared by all queues and is reset to 100% whenever any queue is
                     // cleared.
@@ -633,12 +633,12 @@ namespace IxriZa
                 if (PreviewWindow != null) PreviewWindow.Close();
                 CurrentCategory = null;
                 CurrentField = null;
-                PrintQueue ActiveQueue = GetQueue(queue);
-                if (ActiveQueue != null)  // Exists
+                PrintQueue printQueue = GetQueue(queue);
+                if (printQueue != null)  // Exists
                 {
                     // Only the job list is emptied, so jobs can be queued again against the same
                     // prepared data.
-                    ActiveQueue.PrintJobs.Clear();
+                    printQueue.PrintJobs.Clear();
 
                     return true;
                 }
@@ -671,24 +671,24 @@ namespace IxriZa
             {
                 Trace.WriteLineIf(TraceLevelSwitch.TraceInfo, "DeleteQueue: " + queue.ToString());
                 if (PreviewWindow != null) PreviewWindow.Close();
-                PrintQueue ActiveQueue = GetQueue(queue);
-                if (ActiveQueue != null)  // Exists
+                PrintQueue printQueue = GetQueue(queue);
+                if (printQueue != null)  // Exists
                 {
-                    ActiveQueue.Checks.Clear();
-                    ActiveQueue.PrintJobs.Clear();
-                    ActiveQueue.ClearImages();
-                    ActiveQueue.stubFiles.Clear();
-                    ActiveQueue.extFiles.Clear();
-                    ActiveQueue.dynPictureFieldsOnStub.Clear();
-                    ActiveQueue.checkData.Remove(0, ActiveQueue.checkData.Length);
+                    printQueue.Checks.Clear();
+                    printQueue.PrintJobs.Clear();
+                    printQueue.ClearImages();
+                    printQueue.stubFiles.Clear();
+                    printQueue.extFiles.Clear();
+                    printQueue.dynPictureFieldsOnStub.Clear();
+                    printQueue.checkData.Remove(0, printQueue.checkData.Length);
 
                     fZoom = 1.0f;
 
                     if (queue != 0)
                     {
-                        // ActiveQueue.Index was set by the GetQueue call above, and nothing
+                        // printQueue.Index was set by the GetQueue call above, and nothing
                         // changes QueueList in between, so it still points at this queue.
-                        QueueList.RemoveAt(ActiveQueue.Index);
+                        QueueList.RemoveAt(printQueue.Index);
                     }
 
                     return true;
