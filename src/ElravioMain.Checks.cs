@@ -547,21 +547,21 @@ namespace IxriZa
                     {
                         foreach (KeyValuePair<string, List<StubField>> stubField in stubCategory.Value.Fields)
                         {
-                            string f = string.Format(ElravioMain.appCulture, "{0}:{1}", stubCategory.Key, stubField.Key);
-                            AddStubField(f, stubFields);
+                            string fieldName = string.Format(ElravioMain.appCulture, "{0}:{1}", stubCategory.Key, stubField.Key);
+                            AddStubField(fieldName, stubFields);
                         }
                     }
                     if (r.bMICRLine) AddStubField("General Information:MICR", stubFields);
                 }
                 foreach (StubLine stubLine in s.SigLines)
                 {
-                    string f = string.Format(ElravioMain.appCulture, "{0}:{1}", "Logical Fields", stubLine.Name);
-                    AddStubField(f, stubFields);
+                    string fieldName = string.Format(ElravioMain.appCulture, "{0}:{1}", "Logical Fields", stubLine.Name);
+                    AddStubField(fieldName, stubFields);
                 }
                 foreach (StubPicture dynPic in s.DynPics)
                 {
-                    string f = string.Format(ElravioMain.appCulture, "{0}:{1}", "Logical Fields", dynPic.Name);
-                    AddStubField(f, stubFields);
+                    string fieldName = string.Format(ElravioMain.appCulture, "{0}:{1}", "Logical Fields", dynPic.Name);
+                    AddStubField(fieldName, stubFields);
                         AddStubField(dynPic.Name, ActiveQueue.dynPictureFieldsOnStub);
                 }
                 return stubFields.Count;

@@ -1098,17 +1098,17 @@ namespace IxriZa
             tempFileName = string.Empty;
 
             // Get image bytes
-            byte[] stmImageBytes = new byte[0];
+            byte[] imageBytes = new byte[0];
 
             // The extension is checked only when bytes were returned, because && stops at an empty
             // result.
-            bool isImage = (stmImageBytes = FileRetrieve(attachmentID, out tempFileName)).Length != 0 &&
+            bool isImage = (imageBytes = FileRetrieve(attachmentID, out tempFileName)).Length != 0 &&
                 isImageExtension(Path.GetExtension(tempFileName));
             if (isImage)
             {
                 // Decodes the bytes into an image; the name the retrieval reported is returned to
                 // the caller through tempFileName.
-                return Zalvario.GPConnNet.ImageFromByteData(stmImageBytes);  // Returns a Bitmap
+                return Zalvario.GPConnNet.ImageFromByteData(imageBytes);  // Returns a Bitmap
             }
             else
             {
