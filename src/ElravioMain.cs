@@ -347,7 +347,7 @@ namespace IxriZa
                 if (PrinterList == null)
                 {
                     // The printer list is read once and cached in PrinterList, so printers added
-                    // later are not seen until PrinterList is reset elsewhere.
+                    // later are not seen.
                     PrinterList = PrinterSettings.InstalledPrinters;//init all available printers
                 }
 
