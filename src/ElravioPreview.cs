@@ -125,8 +125,7 @@ namespace IxriZa
                {
                   nValue2 = System.Convert.ToInt32(TextValue, ElravioMain.appCulture);
                }
-               Size size =   new System.Drawing.Size(nValue, nValue2);
-               this.Size = size;
+               this.Size = new System.Drawing.Size(nValue, nValue2);
 
             }
          }
@@ -172,8 +171,7 @@ namespace IxriZa
          // pages the scroll bars keep their designer settings.
          if (this.PageCount > 0)
          {
-             VPage p = this.PageList[0];
-             this.Main.ActiveJob = p.Job;
+             this.Main.ActiveJob = this.PageList[0].Job;
              this.PageResize();
          }
       }
@@ -308,7 +306,7 @@ namespace IxriZa
                      // * 2.0 - 400 = 800, which is then clamped to 0..hVal2.
                      float tempValue = (tempX * ElravioMain.fZoom) - mp.X;
                      if (tempValue < 0.0f) tempValue = 0.0f;
-                     if (tempValue > (float)hVal2) tempValue = hVal2;
+                     if (tempValue > hVal2) tempValue = hVal2;
                      this.hScrollBar1.Value = (int)tempValue;
                   }
                   else 
@@ -322,7 +320,7 @@ namespace IxriZa
                   {
                      float tempValue = (tempY * ElravioMain.fZoom) - mp.Y;
                      if (tempValue < 0.0f) tempValue = 0.0f;
-                     if (tempValue > (float)vVal2) tempValue = vVal2;
+                     if (tempValue > vVal2) tempValue = vVal2;
                      this.vScrollBar1.Value = (int)tempValue;
                   }
 
@@ -364,8 +362,7 @@ namespace IxriZa
 
          this.vScrollBar1.Minimum = 0;
          // The small step is a twentieth of the panel, for example 31 for a panel 621 high.
-         int smallChange = (this.Preview1.ClientSize.Height / 20);
-         this.vScrollBar1.SmallChange = smallChange;
+         this.vScrollBar1.SmallChange = this.Preview1.ClientSize.Height / 20;
          // LargeChange is the visible span capped at the page size, so Maximum - LargeChange is
          // the largest offset and is zero when the page fits. A page of 1100 in a panel of 621
          // allows offsets 0 to 479.
@@ -373,8 +370,7 @@ namespace IxriZa
          this.vScrollBar1.Maximum = this.iPageHeight;
 
          this.hScrollBar1.Minimum = 0;
-         int smallChange2 = (this.Preview1.ClientSize.Width / 20);
-         this.hScrollBar1.SmallChange = smallChange2;
+         this.hScrollBar1.SmallChange = this.Preview1.ClientSize.Width / 20;
          this.hScrollBar1.LargeChange = this.Preview1.ClientSize.Width;
          if (this.iPageWidth < this.Preview1.ClientSize.Width) this.hScrollBar1.LargeChange = this.iPageWidth; else this.hScrollBar1.LargeChange = this.Preview1.ClientSize.Width;
          // The same rule is applied horizontally.
@@ -660,8 +656,7 @@ namespace IxriZa
              // Only the chosen printer name and the default paper source name are passed on; other
              // dialog choices are not used here.
              dlg.UseEXDialog = true;
-             DialogResult result = dlg.ShowDialog(this);
-             if (result == DialogResult.OK)
+             if (dlg.ShowDialog(this) == DialogResult.OK)
              {
                 this.Main.PrintPreviewCheck(dlg.PrinterSettings.PrinterName, dlg.PrinterSettings.DefaultPageSettings.PaperSource.SourceName);
              }
