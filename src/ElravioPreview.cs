@@ -103,14 +103,14 @@ namespace IxriZa
             // 0).
             if (System.Convert.ToInt32(TextValue, ElravioMain.appCulture) >= 0)
             {
-               int nValue = System.Convert.ToInt32(TextValue, ElravioMain.appCulture);
-               int nValue2 = 0;
+               int x = System.Convert.ToInt32(TextValue, ElravioMain.appCulture);
+               int y = 0;
                if ((this.Main.properties.TryGetValue("PreviewWindowPositionY", out TextValue)) && (!(System.Convert.ToInt32(TextValue, ElravioMain.appCulture) < 0)))
                {
-                  nValue2 = System.Convert.ToInt32(TextValue, ElravioMain.appCulture);
+                  y = System.Convert.ToInt32(TextValue, ElravioMain.appCulture);
                }
                this.StartPosition = FormStartPosition.Manual;
-               this.Location = new Point(nValue, nValue2);
+               this.Location = new Point(x, y);
             }
          }
          if (this.Main.properties.TryGetValue("PreviewWindowSizeW", out TextValue))
@@ -119,13 +119,13 @@ namespace IxriZa
             // negative. Both are applied as the outer size, which FormClosing saves.
             if (System.Convert.ToInt32(TextValue, ElravioMain.appCulture) > 0)
             {
-               int nValue = System.Convert.ToInt32(TextValue, ElravioMain.appCulture);
-               int nValue2 = 665;
+               int width = System.Convert.ToInt32(TextValue, ElravioMain.appCulture);
+               int height = 665;
                 if ((this.Main.properties.TryGetValue("PreviewWindowSizeH", out TextValue)) && (!(System.Convert.ToInt32(TextValue, ElravioMain.appCulture) < 0)))
                {
-                  nValue2 = System.Convert.ToInt32(TextValue, ElravioMain.appCulture);
+                  height = System.Convert.ToInt32(TextValue, ElravioMain.appCulture);
                }
-               this.Size = new System.Drawing.Size(nValue, nValue2);
+               this.Size = new System.Drawing.Size(width, height);
 
             }
          }
@@ -138,8 +138,8 @@ namespace IxriZa
          // A saved positive integer such as "150" is shown as is, and the saved text Whole Page
          // restores fit mode. Anything else selects index 5, the 100% entry. Setting the text
          // raises cbZoom_TextChanged at once, so ChangeZoom runs before the page list is built.
-         int j = 0;
-         if ((this.Main.properties.TryGetValue("PreviewZoomPercent", out TextValue)) && ((int.TryParse(TextValue, out j)) && (j > 0)))
+         int percent = 0;
+         if ((this.Main.properties.TryGetValue("PreviewZoomPercent", out TextValue)) && ((int.TryParse(TextValue, out percent)) && (percent > 0)))
          {
             this.cbZoom.Text = TextValue;
          }
@@ -271,43 +271,43 @@ namespace IxriZa
                if (oldzoom != ElravioMain.fZoom)
                {
                   // The largest reachable offsets under the old ranges, floored at zero.
-                  int hVal2 = this.hScrollBar1.Maximum - this.hScrollBar1.LargeChange;
-                  int vVal2 = this.vScrollBar1.Maximum - this.vScrollBar1.LargeChange;
-                  if (hVal2 < 0) hVal2 = 0;
-                  if (vVal2 < 0) vVal2 = 0;
+                  int hMaxOffset = this.hScrollBar1.Maximum - this.hScrollBar1.LargeChange;
+                  int vMaxOffset = this.vScrollBar1.Maximum - this.vScrollBar1.LargeChange;
+                  if (hMaxOffset < 0) hMaxOffset = 0;
+                  if (vMaxOffset < 0) vMaxOffset = 0;
                   // A pointer outside the panel, as after a toolbar click, is replaced by half of
                   // those old maximum offsets.
                   if ((mp.X < 0) || (mp.Y < 0) || (mp.X > this.Preview1.Width) || (mp.Y > this.Preview1.Height))
                   {
-                     mp.X = hVal2 / 2;
-                     mp.Y = vVal2 / 2;
+                     mp.X = hMaxOffset / 2;
+                     mp.Y = vMaxOffset / 2;
                   }
 
                   // Converts the anchor to unscaled page units as (screen position + scroll
                   // offset) / old factor. For example, mouse X 400, scroll 200 and factor 1.0 give
                   // 600.
-                  float tempX = mp.X;
-                  if (this.hScrollBar1.Value > 0) tempX = tempX + this.hScrollBar1.Value;
-                  tempX = tempX / oldzoom;
+                  float pageX = mp.X;
+                  if (this.hScrollBar1.Value > 0) pageX = pageX + this.hScrollBar1.Value;
+                  pageX = pageX / oldzoom;
 
-                  float tempY = mp.Y;
-                  if (this.vScrollBar1.Value > 0) tempY = tempY + this.vScrollBar1.Value;
-                  tempY = tempY / oldzoom;
+                  float pageY = mp.Y;
+                  if (this.vScrollBar1.Value > 0) pageY = pageY + this.vScrollBar1.Value;
+                  pageY = pageY / oldzoom;
 
                   // New ranges must be set before the new offsets are assigned, and the offsets
                   // are clamped to them.
                   this.PageResize();
-                  hVal2 = this.hScrollBar1.Maximum - this.hScrollBar1.LargeChange;
-                  vVal2 = this.vScrollBar1.Maximum - this.vScrollBar1.LargeChange;
+                  hMaxOffset = this.hScrollBar1.Maximum - this.hScrollBar1.LargeChange;
+                  vMaxOffset = this.vScrollBar1.Maximum - this.vScrollBar1.LargeChange;
 
                   if (this.hScrollBar1.Maximum > this.hScrollBar1.LargeChange)
                   {
                      // Puts the same page point back under the anchor. At a new factor of 2.0, 600
-                     // * 2.0 - 400 = 800, which is then clamped to 0..hVal2.
-                     float tempValue = (tempX * ElravioMain.fZoom) - mp.X;
-                     if (tempValue < 0.0f) tempValue = 0.0f;
-                     if (tempValue > hVal2) tempValue = hVal2;
-                     this.hScrollBar1.Value = (int)tempValue;
+                     // * 2.0 - 400 = 800, which is then clamped to 0..hMaxOffset.
+                     float offset = (pageX * ElravioMain.fZoom) - mp.X;
+                     if (offset < 0.0f) offset = 0.0f;
+                     if (offset > hMaxOffset) offset = hMaxOffset;
+                     this.hScrollBar1.Value = (int)offset;
                   }
                   else 
                   {
@@ -318,10 +318,10 @@ namespace IxriZa
                   // The same steps are repeated for the vertical offset using the Y anchor.
                   if (this.vScrollBar1.Maximum > this.vScrollBar1.LargeChange)
                   {
-                     float tempValue = (tempY * ElravioMain.fZoom) - mp.Y;
-                     if (tempValue < 0.0f) tempValue = 0.0f;
-                     if (tempValue > vVal2) tempValue = vVal2;
-                     this.vScrollBar1.Value = (int)tempValue;
+                     float offset = (pageY * ElravioMain.fZoom) - mp.Y;
+                     if (offset < 0.0f) offset = 0.0f;
+                     if (offset > vMaxOffset) offset = vMaxOffset;
+                     this.vScrollBar1.Value = (int)offset;
                   }
 
                   else
@@ -626,21 +626,21 @@ namespace IxriZa
                   };
                  
                 PageList.Add(p);
-                 int Test = pj.CheckStub.OverflowSize;
-                 while (pj.MaxLines > Test)
+                 int startingIndex = pj.CheckStub.OverflowSize;
+                 while (pj.MaxLines > startingIndex)
                  {
                      p = new VPage();
                      p.Job = pj;
-                     p.StartingIndex = Test;
+                     p.StartingIndex = startingIndex;
                      PageList.Add(p);
                      pj.Pages++;
                      if (pj.OverflowStub != null)
                      {
-                         Test += pj.OverflowStub.OverflowSize;
+                         startingIndex += pj.OverflowStub.OverflowSize;
                      }
                      else
                      {
-                         Test += pj.CheckStub.OverflowSize;
+                         startingIndex += pj.CheckStub.OverflowSize;
                      }
                  }
             }
