@@ -742,21 +742,21 @@ namespace IxriZa
         {
             // KeyPreview is set on the form, so these keys reach it even when a toolbar item has
             // focus. Handled keys are suppressed so the focused control does not also act on them.
-            switch (e.KeyValue)
+            switch (e.KeyCode)
             {
-                case 34:        // Page Down
+                case Keys.PageDown:
                     bnNextPage_Click(sender, null);
                     e.SuppressKeyPress = true;
                     break;
-                case 33:        // Page Up
+                case Keys.PageUp:
                     bnPrevPage_Click(sender, null);
                     e.SuppressKeyPress = true;
                     break;
-                case 36:        // Home
+                case Keys.Home:
                     bnFirstPage_Click(sender, null);
                     e.SuppressKeyPress = true;
                     break;
-                case 35:        // End
+                case Keys.End:
                     bnLastPage_Click(sender, null);
                     e.SuppressKeyPress = true;
                     break;
