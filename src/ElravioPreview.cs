@@ -105,7 +105,7 @@ namespace IxriZa
             {
                int x = System.Convert.ToInt32(TextValue, ElravioMain.appCulture);
                int y = 0;
-               if ((this.Main.properties.TryGetValue("PreviewWindowPositionY", out TextValue)) && (!(System.Convert.ToInt32(TextValue, ElravioMain.appCulture) < 0)))
+               if ((this.Main.properties.TryGetValue("PreviewWindowPositionY", out TextValue)) && (System.Convert.ToInt32(TextValue, ElravioMain.appCulture) >= 0))
                {
                   y = System.Convert.ToInt32(TextValue, ElravioMain.appCulture);
                }
@@ -121,7 +121,7 @@ namespace IxriZa
             {
                int width = System.Convert.ToInt32(TextValue, ElravioMain.appCulture);
                int height = 665;
-                if ((this.Main.properties.TryGetValue("PreviewWindowSizeH", out TextValue)) && (!(System.Convert.ToInt32(TextValue, ElravioMain.appCulture) < 0)))
+                if ((this.Main.properties.TryGetValue("PreviewWindowSizeH", out TextValue)) && (System.Convert.ToInt32(TextValue, ElravioMain.appCulture) >= 0))
                {
                   height = System.Convert.ToInt32(TextValue, ElravioMain.appCulture);
                }
@@ -516,13 +516,13 @@ namespace IxriZa
          if (this.cbZoom.SelectedIndex == 0)
          {
             if ((this.currentPercentage > 15) && (this.currentPercentage <= 30)) this.cbZoom.SelectedIndex = 1;
-            else if ((this.currentPercentage > 30) && (!(this.currentPercentage > 50))) this.cbZoom.SelectedIndex = 2;
-            else if ((this.currentPercentage > 50) && (!(this.currentPercentage > 75))) this.cbZoom.SelectedIndex = 3;
-            else if ((this.currentPercentage > 75) && (!(this.currentPercentage > 100))) this.cbZoom.SelectedIndex = 4;
-            else if ((this.currentPercentage > 100) && (!(this.currentPercentage > 150))) this.cbZoom.SelectedIndex = 5;
-            else if ((this.currentPercentage > 150) && (!(this.currentPercentage > 200))) this.cbZoom.SelectedIndex = 6;
-            else if ((this.currentPercentage > 200) && (!(this.currentPercentage > 300))) this.cbZoom.SelectedIndex = 7;
-            else if ((this.currentPercentage > 300) && (!(this.currentPercentage > 400))) this.cbZoom.SelectedIndex = 8;
+            else if ((this.currentPercentage > 30) && (this.currentPercentage <= 50)) this.cbZoom.SelectedIndex = 2;
+            else if ((this.currentPercentage > 50) && (this.currentPercentage <= 75)) this.cbZoom.SelectedIndex = 3;
+            else if ((this.currentPercentage > 75) && (this.currentPercentage <= 100)) this.cbZoom.SelectedIndex = 4;
+            else if ((this.currentPercentage > 100) && (this.currentPercentage <= 150)) this.cbZoom.SelectedIndex = 5;
+            else if ((this.currentPercentage > 150) && (this.currentPercentage <= 200)) this.cbZoom.SelectedIndex = 6;
+            else if ((this.currentPercentage > 200) && (this.currentPercentage <= 300)) this.cbZoom.SelectedIndex = 7;
+            else if ((this.currentPercentage > 300) && (this.currentPercentage <= 400)) this.cbZoom.SelectedIndex = 8;
             else if (this.currentPercentage > 400) this.cbZoom.SelectedIndex = 9;
          }
          else if (this.cbZoom.SelectedIndex > 0)
