@@ -439,8 +439,7 @@ namespace IxriZa
             if (place == -1) return string.Empty;
             // Removing and then inserting at the same index lets replace differ in length from
             // find without shifting the wrong text.
-            string result = source.Remove(place, find.Length).Insert(place, replace);
-            return result;
+            return source.Remove(place, find.Length).Insert(place, replace);
         }
         /// <summary>
         /// Succeeds when the folder already exists or is created; Directory.CreateDirectory also
@@ -506,9 +505,8 @@ namespace IxriZa
             {
                 if (Directory.Exists(folderName))
                 {
-                    string[] fileList = Directory.GetFiles(folderName);
                     // Empty if No Files
-                    return !(fileList.Length != 0);
+                    return Directory.GetFiles(folderName).Length == 0;
                 }
                 return false;
             }
