@@ -349,12 +349,9 @@ namespace IxriZa
             }
          }
 
-         float fHeight = MyStub.Height;
-         float fWidth = MyStub.Width;
-
          // For example, a stub 1100 high at factor 0.5 gives 550.
-         this.iPageHeight = (int)(fHeight * ElravioMain.fZoom);
-         this.iPageWidth = (int)(fWidth * ElravioMain.fZoom);
+         this.iPageHeight = (int)(MyStub.Height * ElravioMain.fZoom);
+         this.iPageWidth = (int)(MyStub.Width * ElravioMain.fZoom);
 
          // A bar is enabled only when the scaled page is larger than the panel in that direction.
          this.vScrollBar1.Enabled = this.iPageHeight > this.Preview1.ClientSize.Height;
