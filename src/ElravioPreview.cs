@@ -24,7 +24,7 @@ namespace IxriZa
       /// </summary>
       private ElravioMain Main;
       /// <summary>
-      /// Both are fetched and allocated again on every paint; neither is kept between paints.
+      /// Both are fetched and allocated again on every paint; each paint releases the last buffer.
       /// </summary>
       private BufferedGraphicsContext context;
       private BufferedGraphics grafx;
