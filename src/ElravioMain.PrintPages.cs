@@ -24,7 +24,7 @@ using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using System.Linq;
 using Ionic.Zip;                        // Used for DotNetZip functions.
-using XPaper = PdfSharp.Drawing;
+using PdfSharp.Drawing;
 
 namespace IxriZa
 {
@@ -784,9 +784,9 @@ namespace IxriZa
         /// The red, green and blue channels and the alpha (0-255 becomes 0-1) are copied into the
         /// PdfSharp color.
         /// </summary>
-        private static XPaper.XColor ConvertToXColor(Color gColor)
+        private static XColor ConvertToXColor(Color gColor)
         {
-            XPaper.XColor xColor = new XPaper.XColor();
+            XColor xColor = new XColor();
             xColor.R = gColor.R;
             xColor.G = gColor.G;
             xColor.B = gColor.B;
@@ -796,73 +796,73 @@ namespace IxriZa
         /// <summary>
         /// Maps each named GDI+ dash style to the PdfSharp style of the same name.
         /// </summary>
-        private static XPaper.XDashStyle ConvertToXDashStyle(DashStyle gDashStyle)
+        private static XDashStyle ConvertToXDashStyle(DashStyle gDashStyle)
         {
             // Pen XDashStyle property matches pdfsharp only
             if (gDashStyle == DashStyle.Dash)
             {
-                return XPaper.XDashStyle.Dash;
+                return XDashStyle.Dash;
             }
             else if (gDashStyle == DashStyle.DashDot)
             {
-                return XPaper.XDashStyle.DashDot;
+                return XDashStyle.DashDot;
             }
             else if (gDashStyle == DashStyle.DashDotDot)
             {
-                return XPaper.XDashStyle.DashDotDot;
+                return XDashStyle.DashDotDot;
             }
             else if (gDashStyle == DashStyle.Dot)
             {
-                return XPaper.XDashStyle.Dot;
+                return XDashStyle.Dot;
             }
             else if (gDashStyle == DashStyle.Solid)
             {
-                return XPaper.XDashStyle.Solid;
+                return XDashStyle.Solid;
             }
             else
             {
                 // DashStyle.Custom, and any other value, becomes Custom.
-                return XPaper.XDashStyle.Custom;
+                return XDashStyle.Custom;
             }
         }
         /// <summary>
         /// Compares the whole FontStyle value with each single flag in turn; a combination keeps
         /// all its flags.
         /// </summary>
-        private static XPaper.XFontStyle ConvertToXFontStyle(FontStyle gFontStyle)
+        private static XFontStyle ConvertToXFontStyle(FontStyle gFontStyle)
         {
             // Font Style - should have pdfsharp and DotNet styles matching always
             if (gFontStyle == FontStyle.Italic)
             {
-                return XPaper.XFontStyle.Italic;
+                return XFontStyle.Italic;
             }
             else if (gFontStyle == FontStyle.Regular)
             {
-                return XPaper.XFontStyle.Regular;
+                return XFontStyle.Regular;
             }
             else if (gFontStyle == FontStyle.Strikeout)
             {
-                return XPaper.XFontStyle.Strikeout;
+                return XFontStyle.Strikeout;
             }
             else if (gFontStyle == FontStyle.Underline)
             {
-                return XPaper.XFontStyle.Underline;
+                return XFontStyle.Underline;
             }
             else
             {
                 // Bold, and any combination of flags such as Bold | Italic, keeps its flags: the
                 // two enums give each flag the same value.
-                return (XPaper.XFontStyle)gFontStyle;
+                return (XFontStyle)gFontStyle;
             }
         }
         /// <summary>
         /// The font keeps its family name and its Size number, with the style mapped by
         /// ConvertToXFontStyle.
         /// </summary>
-        private static XPaper.XFont ConvertToXFont(Font font)
+        private static XFont ConvertToXFont(Font font)
         {
             // XFont(string familyName,double emSize,XFontStyle style);
-            return new XPaper.XFont(font.Name, font.Size, ConvertToXFontStyle(font.Style));
+            return new XFont(font.Name, font.Size, ConvertToXFontStyle(font.Style));
         }
 
         /// <summary>
