@@ -57,8 +57,8 @@ namespace IxriZa
                 }
                 DataDate dValue = new DataDate();
 
-                // IntParse's rules are not shown here. Its result is checked only for its range,
-                // and the month is then forced to a sentinel rather than rejected.
+                // IntParse gives 0 for text that is not a number. Its result is checked only for
+                // its range, and the month is then forced to a sentinel rather than rejected.
                 dValue.Month = IntParse(month);
                 if (dValue.Month < 1)
                 {
@@ -329,7 +329,7 @@ namespace IxriZa
                 if (ActiveJob.SamePrinter)      // Print jobs until they're done (all pages), or they need Overflow information
                 {
                     // IsOverflow tells DrawPage whether to lay out a check page or a continuation
-                    // page. DrawPage is expected to set NeedsOverflow when stub data is left over.
+                    // page. DrawPage sets NeedsOverflow when stub data is left over.
                     DrawPage(ActiveJob.IsOverflow);
                     if (ActiveJob.NeedsOverflow)
                     {
