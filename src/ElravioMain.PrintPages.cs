@@ -686,13 +686,13 @@ namespace IxriZa
         private PaperSource FindBin(string binname, PrinterSettings.PaperSourceCollection PS)
         {
             PaperSource foundBinSource = null;
-            string s = GPNamedPrinterBin(binname, PS);
+            string sourceName = GPNamedPrinterBin(binname, PS);
             for (int i = 0; i < PS.Count; i++)
             {
                 PaperSource ps = PS[i];
                 // The comparison is an ordinal, case-sensitive string match, and the first match
                 // is used.
-                if (ps.SourceName == s)
+                if (ps.SourceName == sourceName)
                 {
                     foundBinSource = ps;
                     break;
@@ -717,13 +717,13 @@ namespace IxriZa
                 if (sin.Substring(0, 11) == "!^@&BIN#*$(")
                 {
                     // A result of -1 from Hex2I makes the whole input be returned as it was given.
-                    int raw1 = Hex2I(sin.Substring(11, 2));
-                    if (raw1 == -1) return sin;
-                    int raw2 = Hex2I(sin.Substring(13, 2));
-                    if (raw2 == -1) return sin;
+                    int lowByte = Hex2I(sin.Substring(11, 2));
+                    if (lowByte == -1) return sin;
+                    int highByte = Hex2I(sin.Substring(13, 2));
+                    if (highByte == -1) return sin;
                     // The second part is the high byte and the first is the low byte. For example,
                     // parts giving 1 and 2 make 2 * 256 + 1 = 513.
-                    int Source_RawKind = raw2 * 256 + raw1;
+                    int Source_RawKind = highByte * 256 + lowByte;
                     for (int i = 0; i < PS.Count; i++)
                     {
                         // The first tray in the collection with that RawKind wins.
@@ -772,11 +772,11 @@ namespace IxriZa
         /// </summary>
         internal static void SetZoom(int iZoom)
         {
-            float fZoom = iZoom;
+            float percent = iZoom;
             // For example, 150 gives 1.5, 0 or a negative value gives 0.01, and 250000 gives 1000.
-            if (fZoom > 100000f) fZoom = 100000f;
-            if (fZoom < 1f) fZoom = 1f;
-            ElravioMain.fZoom = fZoom / 100f;
+            if (percent > 100000f) percent = 100000f;
+            if (percent < 1f) percent = 1f;
+            fZoom = percent / 100f;
             // forcing it to be a percentage from whole
         }
 
