@@ -344,7 +344,7 @@ namespace IxriZa
                         LastErrorMessage = string.Format(appCulture, "Check Printer \"{0}\" or PaperSource \"{1}\" is not valid", ActiveJob.CheckPrinter, ActiveJob.CheckBin);
                         Trace.WriteLineIf(TraceLevelSwitch.TraceError, ">>>ERROR<<< ProcessCheck:" + LastErrorMessage);
                         Trace.WriteLineIf(TraceLevelSwitch.TraceError, ">>>ERROR<<< ProcessCheck: Skipping to next check");
-                        MessageBox.Show(LastErrorMessage + "\r" + "\rSkipping to next check");
+                        MessageBox.Show(LastErrorMessage + "\r\rSkipping to next check");
                         pd.Dispose();
                         GetNextJobInQueue();
                         return false;
@@ -493,7 +493,7 @@ namespace IxriZa
                         LastErrorMessage = string.Format(appCulture, "Overflow Printer \"{0}\" or PaperSource \"{1}\" is not valid", ActiveJob.OverflowPrinter, ActiveJob.OverflowBin);
                         Trace.WriteLineIf(TraceLevelSwitch.TraceError, ">>>ERROR<<< ProcessCheck:" + LastErrorMessage);
                         Trace.WriteLineIf(TraceLevelSwitch.TraceError, ">>>ERROR<<< ProcessCheck: Skipping to next check");
-                        MessageBox.Show(LastErrorMessage + "\r" + "\rSkipping to next check");
+                        MessageBox.Show(LastErrorMessage + "\r\rSkipping to next check");
                         pd.Dispose();
                         GetNextJobInQueue();
                         return false;
