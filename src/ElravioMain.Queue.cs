@@ -169,7 +169,7 @@ namespace IxriZa
                         // A separate PrinterSettings named after the check printer is built only
                         // to list that printer's paper sources for the tray lookup.
                         var PSets = new PrinterSettings { PrinterName = ActiveJob.CheckPrinter };
-                        int Bin = 7;    // 7 = DMBIN_AUTO, or don't specify a setting
+                        int Bin = (int)PaperSourceKind.AutomaticFeed;    // DMBIN_AUTO, or don't specify a setting
                         // FindBin matches CheckBin against the printer's sources; when nothing
                         // matches, the fallback bin set above is passed on and the job does not
                         // fail.
