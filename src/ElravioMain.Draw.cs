@@ -508,9 +508,8 @@ namespace IxriZa
             internal override void Text(string text, Font font, Color color, RectangleF bounds, StringAlignment align, bool wrap = false)
             {
                 if (string.IsNullOrEmpty(text)) return;
-                XColor xColor = ConvertToXColor(color);
                 XFont xFont = ConvertToXFont(font);
-                var brush = new XSolidBrush(xColor);
+                var brush = new XSolidBrush(ConvertToXColor(color));
                 if (wrap)
                 {
                     var formatter = new XTextFormatter(gfx)
