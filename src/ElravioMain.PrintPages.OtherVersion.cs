@@ -614,7 +614,7 @@ namespace IxriZa
 		/// <param name="iZoom">The new zoom value.</param>
 		internal static void SetZoom(int iZoom) 
 		{
-			float f = (float) iZoom;
+			float f = iZoom;
 			if (f > 100000.0f) f = 100000.0f;
 			if (f < 1.0f) f = 1.0f;
 			fZoom = f / 100.0f;
@@ -699,7 +699,7 @@ namespace IxriZa
 		/// <returns></returns>
 		private static PdfSharp.Drawing.XFont ConvertToXFont(Font font) 
 		{
-			return new PdfSharp.Drawing.XFont(font.Name, (double)font.Size, ConvertToXFontStyle(font.Style));
+			return new PdfSharp.Drawing.XFont(font.Name, font.Size, ConvertToXFontStyle(font.Style));
 		}
 
 		/// <summary>
