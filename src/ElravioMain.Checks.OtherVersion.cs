@@ -519,7 +519,7 @@ namespace IxriZa
 			StubFile rc;
 			if (useImportedXML)
 			{
-				rc = MS.OpenStubFile(stubName, stubXML);
+				rc = StubReader.OpenStubFile(stubName, stubXML);
 			}
 			else
 			{
@@ -664,7 +664,7 @@ namespace IxriZa
 				using (System.IO.Stream Streamer = new System.IO.MemoryStream(fileData))
 				{
 					stubXML.Load(Streamer);
-					StubFile sstring = MS.OpenStubFile(attachmentID, stubXML);
+					StubFile stub = StubReader.OpenStubFile(attachmentID, stubXML);
 					if (currentQueue != null)
 					{
 						Dictionary<String, System.Drawing.Image> tempDictionary = new Dictionary<String, System.Drawing.Image>();
@@ -677,7 +677,7 @@ namespace IxriZa
 								kvp.Value.Dispose();
 						}
 					}
-					return sstring;
+					return stub;
 				}
 			}
 			else

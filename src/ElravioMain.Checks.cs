@@ -515,7 +515,7 @@ namespace IxriZa
             StubFile stub;
             if (useImportedXML)
             {
-                stub = MS.OpenStubFile(stubName, stubXML);
+                stub = StubReader.OpenStubFile(stubName, stubXML);
             }
             else
             {
@@ -632,7 +632,7 @@ namespace IxriZa
                 {
                     xmlStubDoc.Load(stream);
 
-                    StubFile stub = MS.OpenStubFile(attachmentID, xmlStubDoc);
+                    StubFile stub = StubReader.OpenStubFile(attachmentID, xmlStubDoc);
 
                     if(currentQueue != null)
                     {

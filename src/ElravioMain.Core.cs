@@ -133,7 +133,7 @@ namespace IxriZa
         internal int MicrFontWeight = 400;
         internal Font MICRFont;
 
-        internal ElravioStub MS = new ElravioStub();
+        internal ElravioStub StubReader = new ElravioStub();
         internal Zalvario.GPConnNet gpConn;
         #endregion
 
@@ -141,7 +141,7 @@ namespace IxriZa
         {
             // The field lists tell table fields (which overflow) from single ones.
             string folder = Path.GetDirectoryName(typeof(ElravioMain).Assembly.Location);
-            MS.xmlDocuments = new[] { ElravioStub.OpenXmlFile(Path.Combine(folder, FieldListFileName)) }
+            StubReader.xmlDocuments = new[] { ElravioStub.OpenXmlFile(Path.Combine(folder, FieldListFileName)) }
                 .Where(x => x != null).ToArray();
 
             // No E-13B font may be installed; the first family named MICR is used, else a plain one.

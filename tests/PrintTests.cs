@@ -143,7 +143,7 @@ namespace IxriZa.Tests
             string fileName;
             var doc = new XmlDocument();
             doc.Load(new MemoryStream(engine.FileRetrieve(Layout, out fileName)));
-            StubFile stub = engine.MS.OpenStubFile(Layout, doc);
+            StubFile stub = engine.StubReader.OpenStubFile(Layout, doc);
             Assert.Equal(DashStyle.Dash, stub.SigLines[0].LineStyle);
             Assert.Equal(DashStyle.Solid, stub.Lines[0].LineStyle);
         }
